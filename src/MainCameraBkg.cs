@@ -1,0 +1,81 @@
+using UnityEngine;
+
+public class MainCameraBkg : MonoBehaviour 
+{
+    bool m_bBakFog;
+
+    /// <summary>
+    /// Fog is switched off only while this camera renders and the earlier setting is restored
+    /// afterward; the two callbacks must stay paired.
+    /// </summary>
+    void OnPreRender()
+    {
+        m_bBakFog = RenderSettings.fog;
+        RenderSettings.fog = false;
+    }
+
+    void OnPostRender()
+    {
+        RenderSettings.fog = m_bBakFog;
+    }
+
+    public static Mesh CreatePlaneMesh()
+    {
+        MeshGenerationBuffer mesh = new MeshGenerationBuffer();
+
+        int nPrepareVertexCount = 1536;
+        int nPrepareTriangleCount = 289;
+        
+        mesh.Prepare( nPrepareTriangleCount, nPrepareVertexCount, false, false, true, false);
+
+        int begin = 0;
+        int end = 16;
+        // h is the height to width ratio capped at 1; on wide screens rows are trimmed evenly from
+        // both ends, e.g. h=0.5625 trims floor(0.4375*8)=3 rows each side, keeping rows 3..13.
+        float h = Mathf.Clamp01( (float)Screen.height / (float)Screen.width );
+        int addBegin = Mathf.FloorToInt( (1f - h ) * 16f * 0.5f );
+        begin += addBegin;
+        end -= addBegin;
+        
+        // Grid of 17 vertices per row on the XZ plane, spaced 0.625 so the full plane spans -5..5.
+        for ( int i = begin; i <= end; ++ i )
+        {
+            Vector2 uv;
+            uv.y = (float)i / 16f;
+            
+            Vector3 p;
+            p.y = 0f;
+            
+            p.z = i - 8;
+            
+            for ( int j = 0; j <= 16; ++ j )
+            {
+                uv.x = (float)j / 16f;
+                p.x = j - 8;
+                
+                mesh.AddPoint_Strict( p * 0.625f );
+                
+                mesh.AddPreviousUV( uv );
+                
+                // Each new vertex after the first in a row closes a quad with the matching pair in
+                // the previous row, 17 vertices back.
+                if ( j > 0 && i > begin )
+                {
+                    int begNewLine = mesh.GetVertexCount() - 1;
+                    mesh.AddTriangle( begNewLine -1, begNewLine, begNewLine - 1 - 17 );
+                    mesh.AddTriangle( begNewLine, begNewLine - 17, begNewLine - 1 - 17 );
+                }
+            }
+        }
+
+        Mesh ret = mesh.CopyInMesh( null, true );
+        ret.Optimize( );
+        return ret;
+    }
+    
+    void Start( )
+    {
+        MeshFilter mf = transform.Find( "Plane" ).GetComponent<MeshFilter>( );
+        mf.mesh       = CreatePlaneMesh( );  
+    }
+}
