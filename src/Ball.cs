@@ -435,7 +435,7 @@ public class Ball : MonoBehaviour
         Helpers.ResetPhysic(this);
 
         m_ShadowDestIntensity = 0;
-        m_ShadowDestIntensity = 0;
+        m_ShadowIntensity = 0;
         m_ShadowScale = m_ShadowInitScale;
 
         m_BrakeColorCoef = 0;
@@ -1670,8 +1670,7 @@ public class Ball : MonoBehaviour
             int i = -1;
             Road road = Road.instance;
             // The search continues after each ring found, so several rings crossed between the
-            // last and current position each give the boost. It stops when the result is not
-            // positive.
+            // last and current position each give the boost. It stops when no ring is found.
             do
             {
                 i = road.FindCircle(i + 1, m_LastPos, ballPos);
@@ -1684,7 +1683,7 @@ public class Ball : MonoBehaviour
 
                     rigidbody.AddForce(rigidbody.velocity.normalized * mc_EnterRingBoost, ForceMode.Impulse);
                 }
-            } while (i > 0);
+            } while (i >= 0);
 
             UpdateRingCounterText();
             m_LastPos = transform.position;
@@ -1716,9 +1715,6 @@ public class Ball : MonoBehaviour
             Color cAlpha = m_RestartColorInit;
             cAlpha.a *= displayRestartCoef;
             cAlpha.a = Mathf.Max(cAlpha.a, mc_DisappearColorCoef);
-            // This assignment overrides the fade-in computed above, so the restart icon always
-            // sits at alpha 0.1.
-            cAlpha.a = mc_DisappearColorCoef;
             m_RestartGUIText.color = cAlpha;
 
             // After 7 s without contact or ring, the ball fades to 0.1 over 1.25 s, and then the

@@ -231,9 +231,8 @@ public class GameOverScreen : MonoBehaviour {
 
 			ts.guiText.text = "<b>" + stats.m_RingCountMileStone[mileStoneIndex].ToString() + "</b>";
 
-			// This is the raw milestone index, not the position among drawn labels, so with a step
-			// above 1 the x values go beyond the 0.1 to 0.9 range.
-			int apparentIndex = mileStoneIndex;
+			// The position among drawn labels.
+			int apparentIndex = mileStoneIndex / drawStep;
 			float x;
 			if ( 1 == nbToDraw ) {
 				x = (float)(apparentIndex + 1) / (float)nbToDraw;
@@ -247,7 +246,7 @@ public class GameOverScreen : MonoBehaviour {
 
 			// Even indices sit above the underline and odd ones below so neighbouring labels do
 			// not overlap.
-			float yo = 0.02f * ((((int)(mileStoneIndex)) & 1) == 0 ? 1f : -1f);
+			float yo = 0.02f * ((((int)(apparentIndex)) & 1) == 0 ? 1f : -1f);
 
 			ts.transform.localPosition =
 				new Vector3(

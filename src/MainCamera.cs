@@ -216,6 +216,7 @@ public class MainCamera : MonoBehaviour
 
 
         m_FieldOfViewCurrent = Mathf.Lerp( m_FieldOfViewCurrent, targetFieldOfView, MainBase.rTime * toFieldOfViewCoef );
+        camera.fieldOfView = m_FieldOfViewCurrent;
         
         transform.position += m_ScrollThisFrame;
         m_ScrollThisFrame = Vector3.zero;

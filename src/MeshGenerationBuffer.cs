@@ -1385,11 +1385,10 @@ public class MeshGenerationBuffer {
     }
 
     public int AddPoint(Vector3 p, Color col, Vector3 n, Vector2 uv) {
-        // AddPreviousUV writes to the vertex just added. The returned value is the next free
-        // index, not the new vertex, unlike the other AddPoint overloads.
-        AddPoint(p, col, n);
+        // AddPreviousUV writes to the vertex just added.
+        int index = AddPoint(p, col, n);
         AddPreviousUV(uv);
-        return m_FirstVertex;
+        return index;
     }
 
     public int AddPoint(Vector3 p, Color col, Vector2 uv) {
@@ -1690,7 +1689,7 @@ public class MeshGenerationBuffer {
 
         for (int v = 0; v < m_FirstVertex; v++) {
             Vector3 pt = m_vertices[v];
-            float t = Mathf.Clamp01((pt.y - min.y) * f);
+            float t = Mathf.Clamp((pt.y - min.y) * f, 0, nb3 + 1);
 
             int i = Mathf.Min(Mathf.FloorToInt(t), nb3);
             t -= i;
@@ -1783,11 +1782,10 @@ public class MeshGenerationBuffer {
         sb.Append("\n");
 
         sb.Append("\n");
-        // Indices are written as stored, starting at 0. OBJ face indices start at 1 and are
-        // written here without adding 1.
+        // OBJ face indices start at 1.
         for (int i = 0; i < m_FirstIndex; i += 3)
             sb.Append(string.Format("f {0}/{0}/{0} {1}/{1}/{1} {2}/{2}/{2}\n",
-                m_triIndices[i], m_triIndices[i + 1], m_triIndices[i + 2]));
+                m_triIndices[i] + 1, m_triIndices[i + 1] + 1, m_triIndices[i + 2] + 1));
 
         return sb.ToString();
     }
