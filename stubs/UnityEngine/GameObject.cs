@@ -85,7 +85,6 @@ namespace UnityEngine
 		Component Attach(Component c)
 		{
 			c.m_GameObject = this;
-			c.name = name;
 			m_Components.Add(c);
 			return c;
 		}

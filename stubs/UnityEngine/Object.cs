@@ -15,11 +15,16 @@ namespace UnityEngine
 		internal bool m_Destroyed;
 		readonly int m_ID = ms_NextID++;
 
-		public string name { get; set; }
+		string m_Name = "";
+
+		public virtual string name
+		{
+			get { return m_Name; }
+			set { m_Name = value; }
+		}
 
 		public Object()
 		{
-			name = "";
 			ms_Live.Add(this);
 		}
 
@@ -88,7 +93,7 @@ namespace UnityEngine
 
 		static void CopyFields(Object from, Object to, Dictionary<Object, Object> map)
 		{
-			for (Type t = from.GetType(); t != typeof(Component) && t != typeof(Behaviour); t = t.BaseType)
+			for (Type t = from.GetType(); t != typeof(Component) && t != typeof(Behaviour) && t != typeof(MonoBehaviour); t = t.BaseType)
 			{
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
@@ -215,6 +220,12 @@ namespace UnityEngine
 		}
 
 		public GameObject gameObject { get { return m_GameObject; } }
+
+		public override string name
+		{
+			get { return m_GameObject.name; }
+			set { m_GameObject.name = value; }
+		}
 		public Transform transform { get { return m_GameObject.transform; } }
 		public Rigidbody rigidbody { get { return m_GameObject.rigidbody; } }
 		public Renderer renderer { get { return m_GameObject.renderer; } }
