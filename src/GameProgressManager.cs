@@ -266,7 +266,7 @@ public class GameProgressManager : GooglePlayGames.BasicApi.OnStateLoadedListene
 
     public void SignOut()
     {
-		((PlayGamesPlatform)Social.Active).SignOut();
+		if (Social.Active is PlayGamesPlatform) ((PlayGamesPlatform)Social.Active).SignOut();
 		mAuthenticating = false;
 	}
 

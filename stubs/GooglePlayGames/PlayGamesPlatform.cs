@@ -1,4 +1,4 @@
-// Stand-in for the Play Games plug-in's platform (sign-in and cloud-save stand-in, plain, own code):
+// Stand-in for the game-services plug-in's platform (sign-in and cloud-save stand-in, plain, own code):
 // sign-in always succeeds at once; the cloud is an in-memory store that lasts as long as the process.
 using System;
 using System.Collections.Generic;
@@ -63,23 +63,25 @@ namespace GooglePlayGames
 		public void ReportProgress(string achievementID, double progress, Action<bool> callback)
 		{
 			s_Progress[achievementID] = progress;
+			Debug.Log("Game services: achievement " + achievementID + " progress " + progress);
 			callback(true);
 		}
 
 		public void ReportScore(long score, string board, Action<bool> callback)
 		{
 			s_Scores[board] = score;
+			Debug.Log("Game services: score " + score + " posted to " + board);
 			callback(true);
 		}
 
 		public void ShowLeaderboardUI()
 		{
-			Debug.Log("PlayGames: leaderboard UI shown");
+			Debug.Log("Game services: leaderboard UI shown");
 		}
 
 		public void ShowAchievementsUI()
 		{
-			Debug.Log("PlayGames: achievements UI shown");
+			Debug.Log("Game services: achievements UI shown");
 		}
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for the Play Games plug-in's cloud-state listener (sign-in and cloud-save stand-in, plain, own code).
+// Stand-in for the plug-in's cloud-state listener (sign-in and cloud-save stand-in, plain, own code).
 
 namespace GooglePlayGames.BasicApi
 {
