@@ -1,4 +1,4 @@
-// Stand-in for Unity's AnimationCurve and Keyframe (plain, own code): cubic Hermite between keys,
+// Stand-in for the engine's AnimationCurve and Keyframe (plain, own code): cubic Hermite between keys,
 // clamped before the first key and after the last.
 using System;
 

@@ -1,4 +1,4 @@
-// Stand-in for Unity's audio (plain, own code): AudioClip, a blank placeholder with a name and a
+// Stand-in for the engine's audio (plain, own code): AudioClip, a blank placeholder with a name and a
 // length, and AudioSource, which keeps its settings and a play position that follows game time.
 using System;
 

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Camera (plain, own code): a perspective projection from the transform, for the
+// Stand-in for the engine's Camera (plain, own code): a perspective projection from the transform, for the
 // points the game converts; nothing is rendered.
 using System;
 

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Color and Color32 (plain, own code): only the members the game calls.
+// Stand-in for the engine's Color and Color32 (plain, own code): only the members the game calls.
 using System;
 using System.Globalization;
 

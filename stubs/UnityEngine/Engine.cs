@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's player loop (plain, own code): the host builds the scene, registers the
+// Stand-in for the engine's player loop (plain, own code): the host builds the scene, registers the
 // prefabs, starts the scene and runs frames; this sends the messages in the engine's order.
 using System.Collections.Generic;
 

@@ -1,4 +1,4 @@
-// Stand-in for Unity's GUI side (plain, own code): GUIElement, GUIText, GUITexture, GUI, GUILayout,
+// Stand-in for the engine's GUI side (plain, own code): GUIElement, GUIText, GUITexture, GUI, GUILayout,
 // Event and EventType. Nothing is drawn; the labels drawn in a frame are kept for the host.
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
-// Stand-in for Unity's GameObject (plain, own code): components, activation, Find by path, the
-// Unity 4 shortcut properties, and the scene's roots.
+// Stand-in for the engine's GameObject (plain, own code): components, activation, Find by path, the
+// old shortcut properties, and the scene's roots.
 using System;
 using System.Collections.Generic;
 

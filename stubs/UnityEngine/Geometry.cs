@@ -1,4 +1,4 @@
-// Stand-in for Unity's Rect, Bounds and Ray (plain, own code): only the members the game calls.
+// Stand-in for the engine's Rect, Bounds and Ray (plain, own code): only the members the game calls.
 namespace UnityEngine
 {
 	public struct Rect

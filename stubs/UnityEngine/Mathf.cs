@@ -1,4 +1,4 @@
-// Stand-in for Unity's Mathf (plain, own code): only the members the game calls.
+// Stand-in for the engine's Mathf (plain, own code): only the members the game calls.
 using System;
 
 namespace UnityEngine

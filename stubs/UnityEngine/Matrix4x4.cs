@@ -1,4 +1,4 @@
-// Stand-in for Unity's Matrix4x4 (plain, own code): only the members the game calls.
+// Stand-in for the engine's Matrix4x4 (plain, own code): only the members the game calls.
 // Fields mRC (row R, column C), stored column by column; vectors are columns (M * v).
 using System;
 

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's object model (plain, own code): Object, GameObject, Component,
+// Stand-in for the engine's object model (plain, own code): Object, GameObject, Component,
 // Behaviour, MonoBehaviour, the attributes the game names, and the messages these operations send.
 using System;
 using System.Collections;

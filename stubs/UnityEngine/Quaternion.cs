@@ -1,4 +1,4 @@
-// Stand-in for Unity's Quaternion (plain, own code): only the members the game calls.
+// Stand-in for the engine's Quaternion (plain, own code): only the members the game calls.
 // Left-handed frame; Euler angles in degrees, applied Z, then X, then Y (q = qy * qx * qz).
 using System;
 using System.Globalization;

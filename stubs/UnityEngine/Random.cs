@@ -1,4 +1,4 @@
-// Stand-in for Unity's Random (plain, own code): a fixed-seed System.Random, so runs repeat.
+// Stand-in for the engine's Random (plain, own code): a fixed-seed System.Random, so runs repeat.
 namespace UnityEngine
 {
 	public static class Random

@@ -1,4 +1,4 @@
-// Stand-in for Unity's renderer side (plain, own code): Mesh, Material, Shader, Texture, Renderer,
+// Stand-in for the engine's renderer side (plain, own code): Mesh, Material, Shader, Texture, Renderer,
 // MeshRenderer, MeshFilter, Light, LensFlare, ParticleSystem, GL, Graphics, Gizmos, RenderSettings,
 // QualitySettings and LayerMask. Nothing is drawn; meshes and materials keep what they are given.
 using System;
@@ -296,8 +296,7 @@ namespace UnityEngine
 	}
 
 	/// <summary>
-	/// A plain array of particles: nothing moves, ages or emits by itself; Emit (host-facing) adds
-	/// white particles at the system's position, up to maxParticles.
+	/// A plain array of particles: nothing moves, ages or emits by itself.
 	/// </summary>
 	public class ParticleSystem : Component
 	{
@@ -312,17 +311,6 @@ namespace UnityEngine
 		public int maxParticles = 1000;
 
 		public int particleCount { get { return m_Particles.Length; } }
-
-		public void Emit(int count)
-		{
-			int n = Math.Min(maxParticles, m_Particles.Length + count);
-			int first = m_Particles.Length;
-			Array.Resize(ref m_Particles, Math.Max(n, first));
-			for (int i = first; i < n; ++i)
-			{
-				m_Particles[i] = new Particle { position = transform.position, color = Color.white };
-			}
-		}
 
 		public int GetParticles(Particle[] particles)
 		{

@@ -1,4 +1,4 @@
-// Stand-in for Unity's runtime services (plain, own code): Time, Screen, Application, Debug,
+// Stand-in for the engine's runtime services (plain, own code): Time, Screen, Application, Debug,
 // PlayerPrefs (a key=value text file), Resources (prefabs the host registers) and Input (fed by the host).
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Social API (plain, own code): only the members the game and the sign-in stand-in call.
+// Stand-in for the engine's Social API (plain, own code): only the members the game and the sign-in stand-in call.
 using System;
 
 namespace UnityEngine.SocialPlatforms

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Transform (plain, own code): hierarchy, local and world pose, Find by path.
+// Stand-in for the engine's Transform (plain, own code): hierarchy, local and world pose, Find by path.
 using System.Collections.Generic;
 
 namespace UnityEngine

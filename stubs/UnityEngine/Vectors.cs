@@ -1,4 +1,4 @@
-// Stand-in for Unity's Vector2, Vector3 and Vector4 (plain, own code): only the members the game calls.
+// Stand-in for the engine's Vector2, Vector3 and Vector4 (plain, own code): only the members the game calls.
 using System;
 using System.Globalization;
 
