@@ -1,4 +1,4 @@
-// Stand-in for Unity's physics (plain, own code): sphere bodies against mesh colliders, collision
+// Stand-in for the engine's physics (plain, own code): sphere bodies against mesh colliders, collision
 // messages and mesh raycasts; only the members the game calls. No friction, no spin.
 using System;
 using System.Collections.Generic;
@@ -183,17 +183,26 @@ namespace UnityEngine
 			Vector3 offset = transform.TransformPoint(sphere.center) - pos;
 			Vector3 centre = pos + offset;
 			int n = radius > 0f ? Mathf.Clamp(Mathf.CeilToInt(velocity.magnitude * dt / (0.5f * radius)), 1, 16) : 1;
+			// only the colliders whose world bounds meet the box swept by the sphere in this step
+			Vector3 end = centre + velocity * dt;
+			Vector3 reach = Vector3.one * (2f * radius + 0.01f);
+			Vector3 min = Vector3.Min(centre, end) - reach;
+			Vector3 max = Vector3.Max(centre, end) + reach;
+			List<MeshCollider> near = new List<MeshCollider>();
+			foreach (MeshCollider mc in colliders)
+			{
+				if (mc.gameObject != gameObject && mc.IsActive() && mc.Touches(min, max))
+				{
+					near.Add(mc);
+				}
+			}
 			List<Collision> hits = new List<Collision>();
 			List<ContactPoint> points = new List<ContactPoint>();
 			for (int i = 0; i < n; ++i)
 			{
 				centre += velocity * (dt / n);
-				foreach (MeshCollider mc in colliders)
+				foreach (MeshCollider mc in near)
 				{
-					if (mc.gameObject == gameObject || !mc.IsActive())
-					{
-						continue;
-					}
 					Vector3 before = velocity;
 					points.Clear();
 					mc.Collide(ref centre, radius, ref velocity, points);
@@ -361,28 +370,36 @@ namespace UnityEngine
 		}
 
 		/// <summary>
-		/// Pushes the sphere out of every triangle it penetrates, removes the velocity into each, and
-		/// adds a contact (closest point, normal) per triangle. The mesh bounds are tested first.
+		/// Whether the mesh's world bounds meet the box min..max; takes the pose for Collide.
 		/// </summary>
-		internal void Collide(ref Vector3 centre, float radius, ref Vector3 velocity, List<ContactPoint> points)
+		internal bool Touches(Vector3 min, Vector3 max)
 		{
 			Mesh mesh = GetMesh();
 			if (mesh == null)
 			{
-				return;
+				return false;
 			}
 			Matrix4x4 m = transform.localToWorldMatrix;
 			Bounds b = mesh.bounds;
 			Vector3 wc = m.MultiplyPoint3x4(b.center);
 			Vector3 e = b.extents;
-			float r = radius + 0.01f;
-			if (Mathf.Abs(centre.x - wc.x) > Mathf.Abs(m.m00) * e.x + Mathf.Abs(m.m01) * e.y + Mathf.Abs(m.m02) * e.z + r
-				|| Mathf.Abs(centre.y - wc.y) > Mathf.Abs(m.m10) * e.x + Mathf.Abs(m.m11) * e.y + Mathf.Abs(m.m12) * e.z + r
-				|| Mathf.Abs(centre.z - wc.z) > Mathf.Abs(m.m20) * e.x + Mathf.Abs(m.m21) * e.y + Mathf.Abs(m.m22) * e.z + r)
+			Vector3 we = new Vector3(Mathf.Abs(m.m00) * e.x + Mathf.Abs(m.m01) * e.y + Mathf.Abs(m.m02) * e.z,
+				Mathf.Abs(m.m10) * e.x + Mathf.Abs(m.m11) * e.y + Mathf.Abs(m.m12) * e.z,
+				Mathf.Abs(m.m20) * e.x + Mathf.Abs(m.m21) * e.y + Mathf.Abs(m.m22) * e.z);
+			if (wc.x + we.x < min.x || wc.x - we.x > max.x || wc.y + we.y < min.y || wc.y - we.y > max.y || wc.z + we.z < min.z || wc.z - we.z > max.z)
 			{
-				return;
+				return false;
 			}
 			Build(mesh, m);
+			return true;
+		}
+
+		/// <summary>
+		/// Pushes the sphere out of every triangle it penetrates, removes the velocity into each, and
+		/// adds a contact (closest point, normal) per triangle. Touches must have been called in this step.
+		/// </summary>
+		internal void Collide(ref Vector3 centre, float radius, ref Vector3 velocity, List<ContactPoint> points)
+		{
 			for (int t = 0; t < m_Radii.Length; ++t)
 			{
 				// plain floats: this rejects most triangles, and runs for each of them
