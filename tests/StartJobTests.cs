@@ -52,7 +52,11 @@ public class StartJobTests
 	[Fact]
 	public void RunEndsByItselfThenResultsThenTitle()
 	{
-		ExampleRun run = new ExampleRun(mc_TapCentre + "30 screen\n32 down 0 576 360\n32.1 up 0\n36 screen\n36.1 end\n");
+		ExampleRun run = new ExampleRun(mc_TapCentre + "6 screen\n16 screen\n30 screen\n32 down 0 576 360\n32.1 up 0\n36 screen\n36.1 end\n");
+		// The restart icon stays faint on the road and fades in after 2.8 s in the air.
+		const string restart = "texture /Root/HUD/ic_action_replay: x 1004.7999 y 580 w 64 h 64 alpha ";
+		Assert.Contains(restart + "0.10", run.Screen(6));
+		Assert.Contains(restart + "0.50", run.Screen(16));
 		string results = run.Screen(30);
 		foreach (string label in new[] { "ScoreValue:", "Time:", "Distance:", "Jump:", "Max speed:" })
 		{
