@@ -28,11 +28,6 @@ namespace UnityEngine
 			ms_Live.Add(this);
 		}
 
-		public int GetInstanceID()
-		{
-			return m_ID;
-		}
-
 		public override string ToString()
 		{
 			return name + " (" + GetType().Name + ")";
