@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
+using System.Text.RegularExpressions;
+using Xunit;
 
 /// <summary>
 /// Runs the built example (the game's own start) as a process in a fresh working directory with an
@@ -47,17 +50,24 @@ public class ExampleRun
 	}
 
 	/// <summary>
-	/// The lines that the `screen` command printed at the given second.
+	/// The lines that the `screen` command printed at that time.
 	/// </summary>
-	public string Screen(int seconds)
+	public string Screen(double seconds)
 	{
-		string head = "== screen at " + seconds + ".00 s";
+		string head = "== screen at " + seconds.ToString("0.00", CultureInfo.InvariantCulture) + " s";
 		int from = Output.IndexOf(head);
-		if (from < 0)
-		{
-			return "";
-		}
+		Assert.True(from >= 0, head + " missing in\n" + Output);
 		int to = Output.IndexOf("== screen", from + head.Length);
 		return Output.Substring(from, (to < 0 ? Output.Length : to) - from);
+	}
+
+	/// <summary>
+	/// The HUD's play time (BallTime m:ss.s) on a screen, in seconds.
+	/// </summary>
+	public static float BallTime(string screen)
+	{
+		Match m = Regex.Match(screen, @"BallTime: (\d+):(\d+\.\d)");
+		Assert.True(m.Success, screen);
+		return int.Parse(m.Groups[1].Value) * 60 + float.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture);
 	}
 }

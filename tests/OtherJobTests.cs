@@ -13,13 +13,6 @@ public class OtherJobTests
 	// The check value the game wrote for the number 1 (under AccumlatedDistanceKmCheck after a 642 m run).
 	const string mc_CheckOf1 = "1229539592";
 
-	static float BallTime(string screen)
-	{
-		Match m = Regex.Match(screen, @"BallTime: (\d+):(\d+\.\d)");
-		Assert.True(m.Success, screen);
-		return int.Parse(m.Groups[1].Value) * 60 + float.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture);
-	}
-
 	static string Tap(double seconds, int x, int y)
 	{
 		return string.Format(CultureInfo.InvariantCulture, "{0} down 0 {1} {2}\n{3} up 0\n", seconds, x, y, seconds + 0.1);
@@ -38,7 +31,7 @@ public class OtherJobTests
 		Assert.DoesNotContain("FinalScore", next);
 		Assert.DoesNotContain("RingCounter", next);
 		Assert.DoesNotContain("#Screens", next);
-		Assert.True(BallTime(next) > 18.5f, next);
+		Assert.True(ExampleRun.BallTime(next) > 18.5f, next);
 		Assert.Equal("1", run.Prefs["score"]);
 	}
 
@@ -59,8 +52,8 @@ public class OtherJobTests
 			Assert.Contains("m_MotorSfx", closed);
 		}
 		// Open from 7.5 to 9.5 s and from 11 to 11.6 s: game time runs 1 s of 3, then 1.4 s of 2.
-		Assert.InRange(BallTime(run.Screen(7)) - BallTime(run.Screen(10)), 0.85f, 1.15f);
-		Assert.InRange(BallTime(run.Screen(10)) - BallTime(run.Screen(12)), 1.25f, 1.55f);
+		Assert.InRange(ExampleRun.BallTime(run.Screen(7)) - ExampleRun.BallTime(run.Screen(10)), 0.85f, 1.15f);
+		Assert.InRange(ExampleRun.BallTime(run.Screen(10)) - ExampleRun.BallTime(run.Screen(12)), 1.25f, 1.55f);
 	}
 
 	[Theory]
@@ -160,8 +153,8 @@ public class OtherJobTests
 		}
 		Assert.Contains(fps, run.Screen(9));
 		Assert.DoesNotContain("label:", run.Screen(9));
-		Assert.Equal(BallTime(run.Screen(10)), BallTime(run.Screen(11)));
-		Assert.InRange(BallTime(run.Screen(11)) - BallTime(run.Screen(12)), 0.25f, 0.55f);
+		Assert.Equal(ExampleRun.BallTime(run.Screen(10)), ExampleRun.BallTime(run.Screen(11)));
+		Assert.InRange(ExampleRun.BallTime(run.Screen(11)) - ExampleRun.BallTime(run.Screen(12)), 0.25f, 0.55f);
 		Assert.Contains("Application.CaptureScreenshot(Screenshot/Screenshot_", run.Output);
 	}
 }

@@ -16,18 +16,6 @@ public class PlayJobTests
 {
 	const string mc_StartRun = "3 down 0 576 360\n3.1 up 0\n3.5 key D\n";
 
-	/// <summary>
-	/// The lines that the `screen` command printed at the given time, e.g. "6.60".
-	/// </summary>
-	static string At(ExampleRun run, string seconds)
-	{
-		string head = "== screen at " + seconds + " s";
-		int from = run.Output.IndexOf(head);
-		Assert.True(from >= 0, head);
-		int to = run.Output.IndexOf("== screen", from + head.Length);
-		return run.Output.Substring(from, (to < 0 ? run.Output.Length : to) - from);
-	}
-
 	static float Number(string screen, string pattern, int group = 1)
 	{
 		Match m = Regex.Match(screen, pattern);
@@ -57,11 +45,6 @@ public class PlayJobTests
 		return Number(screen, @"CurSection:(\d+)");
 	}
 
-	static float BallTime(string screen)
-	{
-		return Number(screen, @"BallTime: (\d+):\d") * 60 + Number(screen, @"BallTime: \d+:(\d+\.\d)");
-	}
-
 	[Fact]
 	public void J3_RollsSteersLeftAndRightBrakesAndTheCameraFollows()
 	{
@@ -69,23 +52,23 @@ public class PlayJobTests
 			+ "6.61 down 1 1050 360\n7.2 up 1\n7.5 screen\n7.51 down 0 100 360\n7.51 down 1 1050 360\n8.3 screen\n8.31 up 0\n8.31 up 1\n"
 			+ "10 screen\n10.01 down 0 1037 612\n10.05 up 0\n12 screen\n12.1 end\n");
 		// No touch: on the road, on the centre of its straight first part, HUD speed rising.
-		string rolling = At(run, "6.00");
+		string rolling = run.Screen(6);
 		Assert.Contains("OnGround:True", rolling);
 		Assert.InRange(X(rolling), -0.5f, 0.5f);
-		Assert.True(Number(rolling, @"V2/Speed: (\d+)") > Number(At(run, "5.00"), @"V2/Speed: (\d+)") + 3, rolling);
+		Assert.True(Number(rolling, @"V2/Speed: (\d+)") > Number(run.Screen(5), @"V2/Speed: (\d+)") + 3, rolling);
 		// The left half turns left (x falls), the right half right.
-		string left = At(run, "6.60");
+		string left = run.Screen(6.6);
 		Assert.True(X(left) < X(rolling) - 1, left);
-		string right = At(run, "7.50");
+		string right = run.Screen(7.5);
 		Assert.True(X(right) > X(left) + 1, right);
 		// Both halves brake: the speed falls and the brake sound plays.
-		string braked = At(run, "8.30");
+		string braked = run.Screen(8.3);
 		Assert.True(Speed(braked) < Speed(right) - 8, braked);
 		Assert.Contains("audio /AudioManager/Voice: m_BrakeSfx", braked);
 		// The camera went down with the ball: the road moved sections ahead of it.
-		Assert.True(Section(At(run, "10.00")) > 200);
+		Assert.True(Section(run.Screen(10)) > 200);
 		// The brake was counted: after a restart no brake tip (a steer-only run shows InstructionTipGroup).
-		Assert.DoesNotContain("InstructionTipGroup", At(run, "12.00"));
+		Assert.DoesNotContain("InstructionTipGroup", run.Screen(12));
 	}
 
 	/// <summary>
@@ -170,13 +153,13 @@ public class PlayJobTests
 	{
 		// A short left turn takes the first ring, low on the straight part.
 		ExampleRun run = new ExampleRun(mc_StartRun + "7.51 down 0 200 360\n7.8 up 0\n8 screen\n8.2 screen\n9 screen\n9.1 end\n");
-		string before = At(run, "8.00");
+		string before = run.Screen(8);
 		Assert.DoesNotContain("RingCounter", before);
-		Assert.Contains("audio /AudioManager/Voice: m_EnterRingSfx", At(run, "8.20"));
-		string after = At(run, "9.00");
+		Assert.Contains("audio /AudioManager/Voice: m_EnterRingSfx", run.Screen(8.2));
+		string after = run.Screen(9);
 		Assert.Contains("text /Root/HUD/V2/RingCounter: 01", after);
 		// One second later the shown time is 5 s more, less that second.
-		Assert.InRange(BallTime(after) - BallTime(before), 3.9f, 4.1f);
+		Assert.InRange(ExampleRun.BallTime(after) - ExampleRun.BallTime(before), 3.9f, 4.1f);
 	}
 
 	[Fact]
@@ -187,20 +170,20 @@ public class PlayJobTests
 		Assert.Matches(@"JumpCountText: .*Jump:</color><b> [1-9]", centre.Screen(24));
 		// One right tap: off the centre line (slower), then rolling on the edge (braked).
 		ExampleRun edge = new ExampleRun(mc_StartRun + "5.3 down 1 900 360\n5.4 up 1\n7 screen\n8.2 screen\n8.6 screen\n8.7 end\n");
-		Assert.True(Speed(At(edge, "7.00")) < Speed(At(centre, "7.00")) - 5);
-		string onEdge = At(edge, "8.60");
+		Assert.True(Speed(edge.Screen(7)) < Speed(centre.Screen(7)) - 5);
+		string onEdge = edge.Screen(8.6);
 		Assert.Contains("OnGround:True", onEdge);
 		Assert.InRange(X(onEdge), 4.5f, 5.5f);
-		Assert.True(Speed(onEdge) < Speed(At(edge, "8.20")) - 8, onEdge);
+		Assert.True(Speed(onEdge) < Speed(edge.Screen(8.2)) - 8, onEdge);
 		// Off the left edge just before the first ramps: the fall meets a pillar and the ball is put back
 		// on the road, 6 above the ramp.
 		ExampleRun pillar = new ExampleRun(mc_StartRun + "8.275 down 0 200 360\n8.325 up 0\n8.4917 down 0 200 360\n8.725 up 0\n"
 			+ "8.775 down 1 900 360\n8.8417 up 1\n8.8917 down 1 900 360\n8.925 up 1\n9.025 down 1 900 360\n9.0583 up 1\n"
 			+ "9.175 down 1 900 360\n9.225 up 1\n9.375 down 1 900 360\n9.425 up 1\n9.775 down 1 900 360\n9.825 up 1\n"
 			+ "10.6917 down 1 900 360\n10.725 up 1\n11.1917 down 1 900 360\n11.225 up 1\n11.5 screen\n11.6 screen\n11.7 end\n");
-		string falling = At(pillar, "11.50");
+		string falling = pillar.Screen(11.5);
 		Assert.Contains("OnGround:False", falling);
-		string back = At(pillar, "11.60");
+		string back = pillar.Screen(11.6);
 		Assert.True(Y(back) > Y(falling) + 20, back);
 		Assert.InRange(Speed(back), 15, 25);
 		Assert.Contains("audio /AudioManager/Voice: m_ImpactSfx", back);

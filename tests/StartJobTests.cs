@@ -29,8 +29,8 @@ public class StartJobTests
 		Assert.DoesNotContain("PressStart", second);
 		Assert.Contains("audio /AudioManager/Music: m_GameMusic", second);
 		Assert.Contains("text /Root/HUD/V2/Speed:", second);
-		float before = BallTime(first);
-		float after = BallTime(second);
+		float before = ExampleRun.BallTime(first);
+		float after = ExampleRun.BallTime(second);
 		Assert.InRange(before, 10, 20);
 		Assert.InRange(before - after, 0.9f, 1.1f);
 	}
@@ -40,13 +40,6 @@ public class StartJobTests
 		Match m = Regex.Match(screen, Regex.Escape(mc_BestScore) + @"(\d+)</b>");
 		Assert.True(m.Success, screen);
 		return int.Parse(m.Groups[1].Value);
-	}
-
-	static float BallTime(string screen)
-	{
-		Match m = Regex.Match(screen, @"BallTime: (\d+):(\d+\.\d)");
-		Assert.True(m.Success, screen);
-		return int.Parse(m.Groups[1].Value) * 60 + float.Parse(m.Groups[2].Value, System.Globalization.CultureInfo.InvariantCulture);
 	}
 
 	[Fact]
