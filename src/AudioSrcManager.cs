@@ -23,7 +23,7 @@ public class AudioSrcManager : MonoBehaviour
 
     public static bool Add(AudioSrc s)
     {
-        if( ms_bIgnoreNewAudioSrc )
+        if( ms_bIgnoreNewAudioSrc && !( s is MusicSrc && null == ms_MusicSrc ) )
             return false;
 
         // A MusicSrc takes the single music slot, replacing any earlier one, and never joins the
@@ -44,6 +44,8 @@ public class AudioSrcManager : MonoBehaviour
     public static void Remove( AudioSrc s )
     {
         ms_AudioSrc.Remove( s );
+        if( s == ms_MusicSrc )
+            ms_MusicSrc = null;
     }
 
     void Awake()
@@ -97,7 +99,7 @@ public class AudioSrcManager : MonoBehaviour
         }
         // Closed only after the copies are made, so copies that register through Add while
         // Instantiate runs are still accepted. Later Add calls are refused until OnDestroy reopens
-        // the list.
+        // the list, except a MusicSrc while the music slot is empty (its source was destroyed).
         ms_bIgnoreNewAudioSrc = true;
     }
 
