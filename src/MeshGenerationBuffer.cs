@@ -869,9 +869,9 @@ public class MeshGenerationBuffer {
 
     public static void CalculateMeshTangents(Mesh mesh) {
         Vector4[] tangents = mesh.tangents;
-        // The read value is used unless the mesh reports null, in which case a new array is
-        // allocated.
-        if (mesh.tangents == null)  tangents = new Vector4[mesh.vertexCount];
+        // The read value is used unless the mesh has no tangent channel (null or empty), in which
+        // case a new array is allocated.
+        if (tangents == null || tangents.Length != mesh.vertexCount)  tangents = new Vector4[mesh.vertexCount];
 
         CalculateMeshTangents(null, mesh, tangents);
     }
@@ -1324,11 +1324,10 @@ public class MeshGenerationBuffer {
         if (m_Normals != null)
             m_Normals[toIndex] = m_Normals[fromIndex];
 
-        // Color32 is copied only when there is no float color channel, matching the channel choice
-        // in CopyInMesh.
+        // Both color channels move, as CopyInMesh sends Color32 when both are allocated.
         if (m_colors != null)
             m_colors[toIndex] = m_colors[fromIndex];
-        else if (m_color32s != null)
+        if (m_color32s != null)
             m_color32s[toIndex] = m_color32s[fromIndex];
 
         if (m_UVs != null)
@@ -1782,9 +1781,9 @@ public class MeshGenerationBuffer {
         sb.Append("\n");
 
         sb.Append("\n");
-        // OBJ face indices start at 1.
+        // OBJ face indices start at 1, vertices only: no uv or normal entries are written.
         for (int i = 0; i < m_FirstIndex; i += 3)
-            sb.Append(string.Format("f {0}/{0}/{0} {1}/{1}/{1} {2}/{2}/{2}\n",
+            sb.Append(string.Format("f {0} {1} {2}\n",
                 m_triIndices[i] + 1, m_triIndices[i + 1] + 1, m_triIndices[i + 2] + 1));
 
         return sb.ToString();

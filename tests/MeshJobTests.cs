@@ -16,18 +16,30 @@ public class MeshJobTests
 		Vector3[] points = { new Vector3(0, 0, 0), new Vector3(0, 3, 0), new Vector3(1, 0, 0), new Vector3(1, 0, 0), new Vector3(0, 3, 0), new Vector3(1, 3, 0) };
 		for (int i = 0; i < points.Length; ++i)
 		{
-			Assert.Equal(i, gb.AddPoint(points[i], Color.white, Vector3.back, new Vector2(points[i].x, points[i].y / 3)));
+			Assert.Equal(i, gb.AddPoint(points[i], ColorOf(points[i]), Vector3.back, new Vector2(points[i].x, points[i].y / 3)));
 		}
 		gb.AddTriangle(0, 1, 2);
 		gb.AddTriangle(3, 4, 5);
+		// A Color32 channel beside the float one: welding must move both, as the mesh gets Color32.
+		gb.AllocatColor32s(false);
+		gb.CopyColorsInColors32();
 
 		gb.WeldPoints();
 		gb.RemoveUnusedPoints();
 		Mesh mesh = gb.CopyInMesh(null, true, true);
 		Assert.Equal(4, mesh.vertices.Length);
 		Assert.Equal(6, mesh.triangles.Length);
+		for (int v = 0; v < 4; ++v)
+		{
+			Assert.Equal((Color32)ColorOf(mesh.vertices[v]), mesh.colors32[v]);
+		}
 
-		MatchCollection faces = Regex.Matches(gb.MeshToString_OBJ(), @"^f (\d+)/\d+/\d+ (\d+)/\d+/\d+ (\d+)/\d+/\d+$", RegexOptions.Multiline);
+		// A mesh without a tangent channel gets one tangent a vertex, along u (+x).
+		MeshGenerationBuffer.OptimizeAndCalculateNormalsTangents(mesh, true);
+		Assert.Equal(4, mesh.tangents.Length);
+		Assert.All(mesh.tangents, t => Assert.Equal(1, t.x, 3));
+
+		MatchCollection faces = Regex.Matches(gb.MeshToString_OBJ(), @"^f (\d+) (\d+) (\d+)$", RegexOptions.Multiline);
 		Assert.Equal(2, faces.Count);
 		foreach (Match face in faces)
 		{
@@ -53,5 +65,10 @@ public class MeshJobTests
 			Vector3 unbent = v - (v.y == 0 ? Vector3.zero : new Vector3(3, 0, 5));
 			Assert.True(System.Array.Exists(points, p => (p - unbent).magnitude < 1e-4f), v.ToString());
 		}
+	}
+
+	static Color ColorOf(Vector3 p)
+	{
+		return new Color(p.x, p.y / 3, 0, 1);
 	}
 }
