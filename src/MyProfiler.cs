@@ -195,10 +195,7 @@ public class MyProfiler {
                     }
                     else {
                         accumulate_evs[event_info.m_Tag].m_Delay += event_info.m_Delay;
-                        // The event at slot 0 never names its tag's sum, and unnamed sums are
-                        // skipped in the odd parts.
-                        if (index > 0)
-                            accumulate_evs[event_info.m_Tag].m_Name = event_info.m_Name;
+                        accumulate_evs[event_info.m_Tag].m_Name = event_info.m_Name;
                         counts[event_info.m_Tag]++;
                         dt += event_info.m_Delay;
                     }
@@ -215,7 +212,7 @@ public class MyProfiler {
                             // consolidate fixed updates
                             for (int l = 1; l < ctxt.m_NbLoopFixedUpdate; l++) {
                                 int ev2 = l*ctxt.m_LoopLengthFixedUpdate + index;
-                                if (ev2 < evs.Length) {
+                                if (ev2 < ctxt.m_FixedCount) {
                                     EventInfo   event_infoLoop = evs[ev2];
                                     if (event_infoLoop.m_Name == event_info.m_Name) {
                                         orig_delay += event_infoLoop.m_Delay;

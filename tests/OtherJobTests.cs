@@ -1,10 +1,13 @@
+#define DEBUG_INFO
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text.RegularExpressions;
+using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The other jobs through the example: quick restart, exit menu, audio setting, game services, debug display.
+/// The other jobs through the example: quick restart, exit menu, audio setting, game services, debug display;
+/// and, on the engine stand-in in this process, the music slot and the profiler that they rest on.
 /// </summary>
 public class OtherJobTests
 {
@@ -96,6 +99,26 @@ public class OtherJobTests
 	}
 
 	[Fact]
+	public void ADestroyedMusicSourceLeavesTheSlotToTheNextOne()
+	{
+		GameObject manager = new GameObject("AudioManager");
+		manager.AddComponent<AudioSrcManager>();
+		GameObject music = new GameObject("Music");
+		music.AddComponent<AudioSource>();
+		music.AddComponent<MusicSrc>();
+		Engine.StartScene();
+		Engine.RunFrame();
+		Object.Destroy(music);
+		GameObject next = new GameObject("NextMusic");
+		next.AddComponent<AudioSource>();
+		next.AddComponent<MusicSrc>();
+		AudioSrcManager.instance.PlayMusic(new AudioClip("song", 60));
+		Assert.True(next.audio.isPlaying);
+		Object.Destroy(manager);
+		Object.Destroy(next);
+	}
+
+	[Fact]
 	public void SignInShowsTheIconsLoadsMergesSavesAndOpensTheUIs()
 	{
 		ExampleRun run = new ExampleRun("2 screen\n" + Tap(2.5, 1060, 648) + "3 screen\n" + Tap(3.5, 1060, 540) + Tap(4.5, 1060, 432) + "5 end\n");
@@ -156,5 +179,36 @@ public class OtherJobTests
 		Assert.Equal(ExampleRun.BallTime(run.Screen(10)), ExampleRun.BallTime(run.Screen(11)));
 		Assert.InRange(ExampleRun.BallTime(run.Screen(11)) - ExampleRun.BallTime(run.Screen(12)), 0.25f, 0.55f);
 		Assert.Contains("Application.CaptureScreenshot(Screenshot/Screenshot_", run.Output);
+	}
+
+	[Fact]
+	public void ProfilerAddsUpOnlyThisFramesFixedLoops()
+	{
+		MyProfiler.Awake();
+		MyProfiler.LateUpdate();
+		// An earlier frame leaves a slow "Step" in fixed slot 4.
+		for (int i = 0; i < 5; ++i)
+		{
+			int e = MyProfiler.StartPoint(true, "Step");
+			System.Threading.Thread.Sleep(i == 4 ? 100 : 0);
+			MyProfiler.StopPoint(e);
+		}
+		MyProfiler.LateUpdate();
+		// This frame: two fixed loops of Step and Other, the second cut short after Step (slots 0 to 2).
+		foreach (string name in new[] { null, "Step", "Other", null, "Step" })
+		{
+			if (name == null)
+				MyProfiler.FixedUpdate();
+			else
+				MyProfiler.StopPoint(MyProfiler.StartPoint(true, name));
+		}
+		MyProfiler.LateUpdate();
+		MyDebug.ms_DebugDisplay = 1;
+		Event.current = new Event();
+		GUI.frameLabels.Clear();
+		MyProfiler.OnGUI();
+		MyDebug.ms_DebugDisplay = 0;
+		Assert.NotEmpty(GUI.frameLabels);
+		Assert.All(GUI.frameLabels, label => Assert.InRange(float.Parse(label.Replace("Tot:", ""), CultureInfo.InvariantCulture), 0, 50));
 	}
 }
