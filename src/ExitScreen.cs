@@ -53,7 +53,7 @@ public class ExitScreen : MonoBehaviour
             
             // The HUD state is saved so that closing the menu restores it rather than always
             // turning it on.
-            m_bHudWasActive = Game.instance.GetHUD().activeSelf;
+            m_bHudWasActive = Game.instance != null && Game.instance.GetHUD().activeSelf;
             if (m_bHudWasActive)
                 Game.instance.GetHUD().SetActive(false);
 		}
@@ -104,7 +104,8 @@ public class ExitScreen : MonoBehaviour
 				
 				m_GroupGO.SetActive( false );
 				Time.timeScale = 1f;
-			    Game.instance.GetHUD().SetActive(m_bHudWasActive);
+			    if ( Game.instance != null )
+			        Game.instance.GetHUD().SetActive(m_bHudWasActive);
 
                 if ( Game.instance != null && Game.instance.IsGamePlayRunning() )
                 {
