@@ -430,7 +430,7 @@ public class GameOverScreen : MonoBehaviour {
 					bool doneForReview = false;
 					if ( m_bAskForReview ) {
 						if ( m_InstructionBkgGO.guiTexture.HitTest(t.position) ) {
-							Application.OpenURL("market://details?id=com.TalveLin.SpeedOfTime/");
+							Application.OpenURL("market://details?id=com.TalveLin.SpeedOfTime");
 							doneForReview = true;
 						}
 					}

@@ -26,7 +26,7 @@ class MyBuildVersion
 
 
 	// Other
-	public const string	AppURL = "market://details?id=com.TalveLin.SpeedOfTime/";
+	public const string	AppURL = "market://details?id=com.TalveLin.SpeedOfTime";
 
 	public static string	Str = "V1.1";
 
