@@ -621,9 +621,9 @@ public class PressStartScreen : MonoBehaviour
 		
 		if ( null != touch )
 		{
-			// The gyro toggle is hit-tested only while the gyro icon is visible, which means gyro
-			// is in use. The touch icon covers the other state, assuming both share the same spot.
-			if ( m_GyroGUI.gameObject.activeSelf
+			// The gyro toggle is hit-tested only while the gyro icon group is shown (a gyro is
+			// available). The touch icon covers the other state, assuming both share the same spot.
+			if ( m_GyroGUI.transform.parent.gameObject.activeSelf
 			&& ( m_GyroGUI.HitTest( touch.position )
 			  || m_TouchScreenGUI.HitTest( touch.position ) ) )
 			{
