@@ -413,6 +413,8 @@ public class MainAudioManager : AudioSrcManager
 				}
 			}
 		}
+		else
+			musicVol *= m_MusicCoef;
 
 		AudioSrcManager.ms_MusicSrc.audioSource.volume = musicVol;
 		AudioSrcManager.ms_MusicSrc.audioSource.pitch = musicPitch;
