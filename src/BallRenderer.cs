@@ -46,11 +46,11 @@ public class BallRenderer : MonoBehaviour
 	void	Awake () 
 	{
 		var mgb = new MeshGenerationBuffer();
-		int k = 6;
+		int nbFaces = 6;
 		// Six faces of 12x12 vertices and 11x11 cells, two triangles of three indices per cell;
 		// the buffer is sized before welding merges the duplicated edge points.
-		int nbMaxVertices = 12 * 12 * k;
-		int nbMaxTriangles = 11 * 11 * 3 * 2 * k;
+		int nbMaxVertices = mc_vCount * mc_vCount * nbFaces;
+		int nbMaxTriangles = (mc_vCount - 1) * (mc_vCount - 1) * 3 * 2 * nbFaces;
 		mgb.Prepare(nbMaxVertices, nbMaxTriangles, false, false, false, false);
 		// Four turns about Y plus two about X cover all six cube faces exactly once.
 		AddGrid(mgb, Quaternion.Euler(0,0,0));

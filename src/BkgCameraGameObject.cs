@@ -20,9 +20,7 @@ public class BkgCameraGameObject : MonoBehaviour
 		
 		// Cancels the parent's world rotation so the object keeps its starting orientation in
 		// world space whatever the parent does.
-		Quaternion q = Quaternion.Inverse(transform.parent.rotation) * m_InitLocalRotation;
-		
-		transform.localRotation = q;
+		transform.localRotation = Quaternion.Inverse(transform.parent.rotation) * m_InitLocalRotation;
     }
     #endregion methods
 }

@@ -9,7 +9,6 @@ public class CatmullRomSpline {
         float t3 = t2 * t;
 
         // At t=0 this yields P1 and at t=1 it yields P2; P0 and P3 only set the tangents.
-        Vector3 rPos = 0.5f * (2.0f*P1 + (-P0+P2)*t + (2.0f*P0 - 5.0f*P1 + 4.0f*P2 - P3)*t2 + (-P0 + 3.0f*P1- 3.0f*P2 + P3)*t3);
-		return rPos ; 
+        return 0.5f * (2.0f*P1 + (-P0+P2)*t + (2.0f*P0 - 5.0f*P1 + 4.0f*P2 - P3)*t2 + (-P0 + 3.0f*P1- 3.0f*P2 + P3)*t3);
 	}
 }

@@ -30,9 +30,7 @@ class Level
 	public static void			Load(ELevel id)
 	{
 		ID = id;
-		string		sId = id.ToString();
-
-		Application.LoadLevel(sId);
+		Application.LoadLevel(id.ToString());
 	}
 	public static void			Reload()
 	{

@@ -88,9 +88,7 @@ public class MainBase : MonoBehaviour
 			return (1.0f);
 		}
 
-		float rTime = deltaTime / (1.0f / ms_ReferenceFps);
-
-		return (rTime);
+		return deltaTime / (1.0f / ms_ReferenceFps);
 	}
 
 	protected void Update()
@@ -202,9 +200,7 @@ public class MainBase : MonoBehaviour
 	/// </summary>
 	public bool IsLoadingLevel()
 	{
-		bool bReturn = ms_IsWaitingForLevelLoad || Application.isLoadingLevel;
-
-		return bReturn;
+		return ms_IsWaitingForLevelLoad || Application.isLoadingLevel;
 	}
 
 	/// <summary>

@@ -21,12 +21,12 @@ public class MainCameraBkg : MonoBehaviour
 
     public static Mesh CreatePlaneMesh()
     {
-        MeshGenerationBuffer mesh = new MeshGenerationBuffer();
+        MeshGenerationBuffer mgb = new MeshGenerationBuffer();
 
-        int nPrepareVertexCount = 1536;
-        int nPrepareTriangleCount = 289;
+        int nPrepareVertexCount = 289;
+        int nPrepareTriangleCount = 1536;
         
-        mesh.Prepare( nPrepareTriangleCount, nPrepareVertexCount, false, false, true, false);
+        mgb.Prepare( nPrepareVertexCount, nPrepareTriangleCount, false, false, true, false);
 
         int begin = 0;
         int end = 16;
@@ -41,7 +41,7 @@ public class MainCameraBkg : MonoBehaviour
         for ( int i = begin; i <= end; ++ i )
         {
             Vector2 uv;
-            uv.y = (float)i / 16f;
+            uv.y = i / 16f;
             
             Vector3 p;
             p.y = 0f;
@@ -50,25 +50,25 @@ public class MainCameraBkg : MonoBehaviour
             
             for ( int j = 0; j <= 16; ++ j )
             {
-                uv.x = (float)j / 16f;
+                uv.x = j / 16f;
                 p.x = j - 8;
                 
-                mesh.AddPoint_Strict( p * 0.625f );
+                mgb.AddPoint_Strict( p * 0.625f );
                 
-                mesh.AddPreviousUV( uv );
+                mgb.AddPreviousUV( uv );
                 
                 // Each new vertex after the first in a row closes a quad with the matching pair in
                 // the previous row, 17 vertices back.
                 if ( j > 0 && i > begin )
                 {
-                    int begNewLine = mesh.GetVertexCount() - 1;
-                    mesh.AddTriangle( begNewLine -1, begNewLine, begNewLine - 1 - 17 );
-                    mesh.AddTriangle( begNewLine, begNewLine - 17, begNewLine - 1 - 17 );
+                    int begNewLine = mgb.GetVertexCount() - 1;
+                    mgb.AddTriangle( begNewLine -1, begNewLine, begNewLine - 1 - 17 );
+                    mgb.AddTriangle( begNewLine, begNewLine - 17, begNewLine - 1 - 17 );
                 }
             }
         }
 
-        Mesh ret = mesh.CopyInMesh( null, true );
+        Mesh ret = mgb.CopyInMesh( null, true );
         ret.Optimize( );
         return ret;
     }

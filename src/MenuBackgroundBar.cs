@@ -32,22 +32,22 @@ public class MenuBackgroundBar : MonoBehaviour {
 		MeshGenerationBuffer mgb = new MeshGenerationBuffer();
 		// Two vertices per step along the length and two triangles per quad. Example: 20 points
 		// give 40 vertices and 114 indices.
-		int nbVertices = nbPointLen * 2;
+		int nbVertices = nbPointLen * nbPointWidth;
 		int nbFaces = (nbPointLen - 1) * 1 * 3 * 2;
 		mgb.Prepare(nbVertices, nbFaces, false, false, true, false);
 
 		Vector3 v = new Vector3();
 		
 		{
-			Vector2 v3;
+			Vector2 uv;
 			for ( int i = 0 ; i < nbPointLen ; i++ ) {
-				v = (Vector3.right) * (float)i;
+				v = (Vector3.right) * i;
 				for ( int j = 0 ; j < nbPointWidth ; j++ ) {
-					Vector3 vv = (Vector3.up) * (float)j + v;
+					Vector3 vv = (Vector3.up) * j + v;
 					mgb.AddPoint_Strict(vv);
-					v3.x = vv.y;
-					v3.y = vv.x;
-					mgb.AddPreviousUV(v3);
+					uv.x = vv.y;
+					uv.y = vv.x;
+					mgb.AddPreviousUV(uv);
 
 					if ( j > 0 && i > 0 ) {
 						int startPtIndex = mgb.GetVertexCount()-1;
@@ -80,12 +80,12 @@ public class MenuBackgroundBar : MonoBehaviour {
 
 		// i steps over vertex indices, so x spans twice the point count; the strip is centred by
 		// subtracting half the vertex count.
-		for ( int i = 0 ; i < nbv ; i += 2 ) {
-			Vector3 v = (Vector3.right) * (float)i;
+		for ( int i = 0 ; i < nbv ; i += nbPointWidth ) {
+			Vector3 v = (Vector3.right) * i;
 			v.x += xa;
 			
-			float k = (float)i * 0.1f;
-			float g = (float)i / (nbv-1.0f);
+			float k = i * 0.1f;
+			float g = i / (nbv-1.0f);
 
 			float yoffset = lossyScaleYamp * g;
 

@@ -65,7 +65,6 @@ public class ResultDisk : MonoBehaviour
 
         for(int i=0;i<nNbCirclePoints;++i)
 		{
-		    float fInnerRadiusCurrentRandius = fInnerRadius;
 
 			if ( i > 0 )
 			{			
@@ -83,7 +82,7 @@ public class ResultDisk : MonoBehaviour
 			mb.AddPoint_Strict( circlePoint * fRadius );
 			
 			mb.AddPreviousColor( c );
-			mb.AddPoint_Strict( circlePoint * fInnerRadiusCurrentRandius );
+			mb.AddPoint_Strict( circlePoint * fInnerRadius );
 			mb.AddPreviousColor( c );
 		}
 		
@@ -114,7 +113,7 @@ public class ResultDisk : MonoBehaviour
 		{
 			// The animation lasts 2*m_Ratio seconds, so each percent takes the same time. A ratio
 			// of 0 skips the animation and avoids dividing by zero.
-			fAnimateRatio = Mathf.Clamp01( ( Time.time - m_ResetTime ) / (2f*m_Ratio) );
+			fAnimateRatio = Mathf.Clamp01( ( Time.time - m_ResetTime ) / (m_AnimDelay*m_Ratio) );
 		}
 		
 		float fTrueRatio = m_Ratio*fAnimateRatio;

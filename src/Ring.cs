@@ -49,26 +49,26 @@ public class Ring : MonoBehaviourInPool
 		
 		float fRadius = ms_MaxCircleRadius;
 		
-		int nDoubleLayored = bLod ? 1 : 2;
+		int nLayerCount = bLod ? 1 : 2;
 		
 		int iPointNb = bLod ? 16 : 64;
 		
 		MeshGenerationBuffer mGB = new MeshGenerationBuffer();
-		int iTriNb = (iPointNb + 1) * 3 * 2 *nDoubleLayored;
-		int iVertNb = (iPointNb + 1) * 2 *nDoubleLayored;
+		int iTriNb = (iPointNb + 1) * 3 * 2 *nLayerCount;
+		int iVertNb = (iPointNb + 1) * 2 *nLayerCount;
 		mGB.Prepare(iVertNb, iTriNb, false, false, false, false);
 		
 		{
 			int i;
 			int iPointNbPlus1 = iPointNb + 1;
-			for (i = 0; i < nDoubleLayored; i++)
+			for (i = 0; i < nLayerCount; i++)
 			{
 				int iFirstVertexOffset = 0;
 				
 				{
 
 					float fRadius1 = fRadius;
-					float fRadiusIn = fRadius1 - mc_RadiusInitCoef*1.0f;
+					float fRadiusIn = fRadius1 - mc_RadiusInitCoef;
 					if (i == 1)
 					{
 						fRadiusIn = fRadius1 + mc_RadiusInitCoef * 0.5f;
@@ -84,7 +84,7 @@ public class Ring : MonoBehaviourInPool
 						{
 							// Layer 1 gets quads only on even k, leaving every other gap open and
 							// so forming teeth. With 64 points that makes 32 teeth.
-							if (i == 0 || i != 0 && k % 2 == 0)
+							if (i == 0 || k % 2 == 0)
 							{
 								// These indices refer to this step's vertices, which are added
 								// just below. They only need to exist by CopyInMesh.
@@ -149,8 +149,7 @@ public class Ring : MonoBehaviourInPool
         if (MainCamera.instance.CpuSqrDistance(m_Pos) > 2.5e5f) mesh = ms_SawCircleMeshLOD;
 
         Quaternion animRot = Quaternion.AngleAxis(Time.time * m_RotSpeed * 23.0f, m_AxisZ);
-        Vector3 p0 = m_Pos;
-        mTRS = Matrix4x4.TRS(p0, animRot * m_Rot, m_Scale);
+        mTRS = Matrix4x4.TRS(m_Pos, animRot * m_Rot, m_Scale);
 
         Graphics.DrawMesh(mesh, mTRS, m_Material, this.gameObject.layer);
 	}

@@ -29,7 +29,6 @@ public class Wall : MonoBehaviourInPool
 			mgb.AllocatColors(true);
 			mgb.FillColors(m_Color0); // Heighted erasing
 
-				Vector3[]			old_normals = mgb.m_Normals;
 
 			mgb.m_UVs     = null;
 			mgb.m_Normals = null;
