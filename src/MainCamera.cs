@@ -181,7 +181,7 @@ public class MainCamera : MonoBehaviour
                
         m_LastBallVelocity = ball.rigidbody.velocity;
 
-        float additionalHeight = 0f;
+        float additionalDist = 0f;
 
         // While the ball cannot be followed the camera drifts along its last direction, which
         // decays by 0.96 per rTime unit; m_GotoFrom records where it stopped so following can
@@ -189,7 +189,7 @@ public class MainCamera : MonoBehaviour
         if ( !ball.CanCameraFollow() )
         {
 	        m_LastDir *= Mathf.Pow( 0.96f, MainBase.rTime );
-	        m_WorldPos += m_LastDir * MainBase.rTime * m_LastBallVelocity.magnitude / 70f;
+	        m_WorldPos += m_LastDir * MainBase.rTime * m_LastBallVelocity.magnitude / Ball.mc_RefSpeed;
             transform.position = m_WorldPos;
             m_GotoFrom = m_WorldPos;
             m_GotoFromTime = Time.time;
@@ -236,7 +236,7 @@ public class MainCamera : MonoBehaviour
             if ( t < 1f )
             {
                 depthSoftCoef = Mathf.Lerp( 0.01f, 0.1f, Mathf.Pow(t, 2f) );
-                additionalHeight = Mathf.Lerp( -4.6f, 0f, Mathf.Pow(t, MainCamera.mc_LookHeightToBall) );
+                additionalDist = Mathf.Lerp( -4.6f, 0f, Mathf.Pow(t, 0.3f) );
             }
         }
        
@@ -271,16 +271,16 @@ public class MainCamera : MonoBehaviour
         float curCoef  = ( m_FieldOfViewCurrent - m_FieldOfViewInit) / ( m_FieldOfViewOnCenter - m_FieldOfViewInit );
         // At rest this scales the fraction down to 0.3 of itself, and at ball speed 84 or more it
         // keeps the full fraction, so a slow ball leaves the camera farther back and higher.
-        curCoef = Mathf.Lerp( curCoef * MainCamera.mc_LookHeightToBall, curCoef, ball.rigidbody.velocity.magnitude / 84f );
+        curCoef = Mathf.Lerp( curCoef * 0.3f, curCoef, ball.rigidbody.velocity.magnitude / 84f );
 
 
-        float fDistBallToCam = MainCamera.mc_DistBallMax; 
-        fDistBallToCam = Mathf.Lerp( MainCamera.mc_DistBallMax, MainCamera.mc_DistBallMin, curCoef );
-        fDistBallToCam += additionalHeight;
+        float fDistBallToCam = mc_DistBallMax; 
+        fDistBallToCam = Mathf.Lerp( mc_DistBallMax, mc_DistBallMin, curCoef );
+        fDistBallToCam += additionalDist;
 
 
-        float fHeightToBall = MainCamera.mc_HeightToBallMax;
-        fHeightToBall      = Mathf.Lerp( MainCamera.mc_HeightToBallMax, MainCamera.mc_HeightToBallMin, curCoef );
+        float fHeightToBall = mc_HeightToBallMax;
+        fHeightToBall      = Mathf.Lerp( mc_HeightToBallMax, mc_HeightToBallMin, curCoef );
         
         if ( Ball.instance.IsOnGround( ) )
         {
@@ -288,7 +288,7 @@ public class MainCamera : MonoBehaviour
             // applied while the ball is on the ground.
             float wave = Mathf.Cos( (m_StartOscTime - Time.time) * Mathf.PI * 2f * 3.5f  )
                             * (1f - Mathf.Clamp01( (Time.time - m_StartOscTime) * 1.3f) );
-            wave *= MainCamera.mc_LookHeightToBall * m_OscScale;
+            wave *= 0.3f * m_OscScale;
             extraCamHeight += wave;
         }
         
@@ -345,7 +345,7 @@ public class MainCamera : MonoBehaviour
             transform.position = Vector3.Lerp( m_GotoFrom, transform.position, Mathf.Lerp(0.4f, 1f, interpTime) );
         }
         
-        transform.LookAt( ballPos + up * (MainCamera.mc_LookHeightToBall + extraLookAtHeight)
+        transform.LookAt( ballPos + up * (mc_LookHeightToBall + extraLookAtHeight)
                                        + extraShake ,
                         up );
 
@@ -371,7 +371,7 @@ public class MainCamera : MonoBehaviour
             else
             {
 
-                m_Twist = Mathf.Clamp( m_Twist - ball.GetLastDX() * MainBase.rTime * MainCamera.mc_LookHeightToBall, -maxTwist, maxTwist );
+                m_Twist = Mathf.Clamp( m_Twist - ball.GetLastDX() * MainBase.rTime * 0.3f, -maxTwist, maxTwist );
 
                 if ( m_TwistStartTime <= 0f )
                     m_TwistStartTime = Time.time;

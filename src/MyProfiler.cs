@@ -183,9 +183,7 @@ public class MyProfiler {
                 float   sz = Screen.height * 0.5f;
                 Rect r = new Rect(0.0f, Screen.height - sz, Screen.width, sz);
                 GUI.BeginGroup(r);
-                for (int ev = 0; ev < count; ev++) {
-                    int index = ev;
-
+                for (int index = 0; index < count; index++) {
                     // 16 ms is a 60 fps
                     EventInfo   event_info = evs[index];
 
@@ -204,10 +202,10 @@ public class MyProfiler {
                     if ((bAccumulate && index != 0) || (!bAccumulate && event_info.m_Tag == 0)) {
 
                         long orig_delay = event_info.m_Delay;
-                        int tot_loop = 1;
-                        long toti = orig_delay;
+                        int loopCount = 1;
+                        long totalTicks = orig_delay;
                         if (bAccumulate)
-                            tot_loop = counts[index];
+                            loopCount = counts[index];
                         else if (bFixed && ctxt.m_NbLoopFixedUpdate > 1 && count == ctxt.m_LoopLengthFixedUpdate) {
                             // consolidate fixed updates
                             for (int l = 1; l < ctxt.m_NbLoopFixedUpdate; l++) {
@@ -216,12 +214,12 @@ public class MyProfiler {
                                     EventInfo   event_infoLoop = evs[ev2];
                                     if (event_infoLoop.m_Name == event_info.m_Name) {
                                         orig_delay += event_infoLoop.m_Delay;
-                                        tot_loop++;
+                                        loopCount++;
                                     }
                                 }
                             }
-                            toti = orig_delay;
-                            orig_delay /= tot_loop;
+                            totalTicks = orig_delay;
+                            orig_delay /= loopCount;
                         }
 
                         float f = dtToMS(orig_delay);
@@ -247,11 +245,11 @@ public class MyProfiler {
                             iInfo = index;
                             bInfoFixed = bFixed;
                             bInfoAccumulated = bAccumulate;
-                            infoAccumulatedCount = tot_loop;
-                            infoAccumulatedTotal = toti;
+                            infoAccumulatedCount = loopCount;
+                            infoAccumulatedTotal = totalTicks;
                         }
-                        if (bFixed && !bAccumulate && tot_loop > 1) {
-                            f = ((float)toti) * 1000.0f / Stopwatch.Frequency;
+                        if (bFixed && !bAccumulate && loopCount > 1) {
+                            f = dtToMS(totalTicks);
                             y = f * 10.0f;
                             bounds = new Rect(x + draw * 40, sz - 20.0f - y, 40, 20 + y);
                             GUI.Box(bounds, f.ToString());

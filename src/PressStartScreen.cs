@@ -88,7 +88,7 @@ public class PressStartScreen : MonoBehaviour
             GUILayout.Label(" \nTotal score:" + GameProgressManager.Instance.Progress.TotalScore + " Cloud: " + GameProgressManager.Instance.m_FromCloudTotalScore + " Cloud str:" + GameProgressManager.Instance.GetFromCloudProgressString());
             
             GUILayout.Label("\nTotal distance:" + GameProgressManager.Instance.Progress.TotalDistance + " Jump:" + GameProgressManager.Instance.Progress.TotalJump
-			                                   + "Speed:" + GameProgressManager.Instance.Progress.TotalSpeed_FixedPoint / 10
+			                                   + "Speed:" + GameProgressManager.Instance.Progress.TotalSpeed_FixedPoint / GameProgress.mc_SpeedFixedPointScale
                                                    + "Accumulated distance KM:" + GameProgressManager.Instance.Progress.AccumulatedPlayedDistanceKm );
 
 
@@ -454,13 +454,13 @@ public class PressStartScreen : MonoBehaviour
 		{
 			if ( null != m_SignGUI )
 			{
-				string gsText; Color colorGS; Color IconColorGS; bool bTrue;
+				string gsText; Color colorGS; Color IconColorGS; bool bShowSocialIcons;
 				if ( authenticated )
 				{
 					gsText      = "Sign Out";
 					colorGS     = m_ColorOff;
 					IconColorGS = m_ColorOff;
-					bTrue       = true;
+					bShowSocialIcons = true;
 				}
 				else
 				{
@@ -469,14 +469,14 @@ public class PressStartScreen : MonoBehaviour
 					colorGS.a   = 1f;
 					IconColorGS     = colorGS;
 					IconColorGS.a   = m_GameServices_IconGUI_InitColor.a;
-					bTrue           = false;
+					bShowSocialIcons = false;
 				}
 				m_SignGUI.text = gsText;
 				m_SignGUI.color = colorGS;
 				m_GameServices_IconGUI.color    = IconColorGS;
 				
-				m_LeaderboardIconGO.SetActive( bTrue );
-				m_AchievementIconGO.SetActive( bTrue );
+				m_LeaderboardIconGO.SetActive( bShowSocialIcons );
+				m_AchievementIconGO.SetActive( bShowSocialIcons );
 			}
 			
 			// While authentication is in progress the rest of the frame is skipped, so input is
