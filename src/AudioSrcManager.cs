@@ -88,9 +88,9 @@ public class AudioSrcManager : MonoBehaviour
         if( ms_AudioSrc.Count < m_NbVoice && ms_AudioSrc.Count > 0 )
         {
             // Make copies to fill
-            int TotNbVoice = m_NbVoice - ms_AudioSrc.Count;
+            int nbMissingVoice = m_NbVoice - ms_AudioSrc.Count;
 
-            for( int i = 0; i < TotNbVoice; ++i )
+            for( int i = 0; i < nbMissingVoice; ++i )
             {
                 GameObject newGo = Instantiate( ms_AudioSrc[ 0 ].gameObject ) as GameObject;
                 newGo.transform.parent = transform;

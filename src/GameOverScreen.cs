@@ -193,7 +193,6 @@ public class GameOverScreen : MonoBehaviour {
 		m_ResultDisk.Reset(cpuOnGround);
 		m_ResultDisk.gameObject.SetActive(cpuOnGround > 0f);
 
-		Transform textGroupT = transform.FindChild("TextGroup");
 		const string defaultColor = "<color=#616969FF>";
 		m_TimeText.text = defaultColor + "Time:</color><b> " + Ball.FormatTime(stats.m_TotTime) + "</b>s";
 		m_DistanceText.text = defaultColor + "Distance:</color><b> " + ((int)stats.m_TotDistance).ToString(string.Empty) + "</b>m";
@@ -211,8 +210,7 @@ public class GameOverScreen : MonoBehaviour {
 		int nbToDraw;
 
 		{
-			int nMax = mileStoneMax;
-			int n = nMax;
+			int n = mileStoneMax;
 			int powof2 = 1;
 			while ( n > m_MileStoneTextPool.GetCapacity() ) {
 				n /= 2;
@@ -246,7 +244,7 @@ public class GameOverScreen : MonoBehaviour {
 
 			// Even indices sit above the underline and odd ones below so neighbouring labels do
 			// not overlap.
-			float yo = 0.02f * ((((int)(apparentIndex)) & 1) == 0 ? 1f : -1f);
+			float yo = 0.02f * ((apparentIndex & 1) == 0 ? 1f : -1f);
 
 			ts.transform.localPosition =
 				new Vector3(
@@ -315,39 +313,39 @@ public class GameOverScreen : MonoBehaviour {
 			progress.AddAchievement(GameProgress.Achievement.GroundMaster);
 		}
 
-		int m_RingCount = stat.m_RingCount;
-		if ( m_RingCount > progress.TotalScore ) {
+		int ringCount = stat.m_RingCount;
+		if ( ringCount > progress.TotalScore ) {
 			bKeep = true;
-			progress.TotalScore = m_RingCount;
+			progress.TotalScore = ringCount;
 		}
 		
 		int totalDistance = Mathf.CeilToInt(stat.m_TotDistance);
 		if ( totalDistance > progress.TotalDistance ) {
 			progress.TotalDistance = totalDistance;
 		}
-		int totalJump = Mathf.CeilToInt(stat.m_JumpCount);
+		int totalJump = stat.m_JumpCount;
 		if ( totalJump > progress.TotalJump ) {
 			progress.TotalJump = totalJump;
 		}
 		// Max speed is stored in tenths, floored: 42.37 m/s becomes 423.
-		int totalSpeed_FixedPoint = Mathf.FloorToInt(stat.m_MaxSpeed * 10f);
+		int totalSpeed_FixedPoint = Mathf.FloorToInt(stat.m_MaxSpeed * GameProgress.mc_SpeedFixedPointScale);
 		if ( totalSpeed_FixedPoint > progress.TotalSpeed_FixedPoint ) {
 			progress.TotalSpeed_FixedPoint = totalSpeed_FixedPoint;
 		}
 
-		if ( m_RingCount >= 25 ) {
+		if ( ringCount >= 25 ) {
 			progress.AddAchievement(GameProgress.Achievement.Score25);
 		}
-		if ( m_RingCount >= 50 ) {
+		if ( ringCount >= 50 ) {
 			progress.AddAchievement(GameProgress.Achievement.Score50);
 		}
-		if ( m_RingCount >= 100 ) {
+		if ( ringCount >= 100 ) {
 			progress.AddAchievement(GameProgress.Achievement.Score100);
 		}
-		if ( m_RingCount >= 200 ) {
+		if ( ringCount >= 200 ) {
 			progress.AddAchievement(GameProgress.Achievement.Score200);
 		}
-		if ( m_RingCount >= 500 ) {
+		if ( ringCount >= 500 ) {
 			progress.AddAchievement(GameProgress.Achievement.Score500);
 		}
 
@@ -406,13 +404,13 @@ public class GameOverScreen : MonoBehaviour {
 			// Each row fades in 0.1 later than the one above, starting 0.5 s after the screen
 			// opens and fully shown about 1.67 s later; the background reaches only a quarter of
 			// the text alpha.
-			float aa = Mathf.Clamp01( (Time.time - (m_StartTime + 0.5f)) * 0.6f - (float)i * 0.1f );
-			c.a = aa * 0.25f;
+			float alpha = Mathf.Clamp01( (Time.time - (m_StartTime + 0.5f)) * 0.6f - i * 0.1f );
+			c.a = alpha * 0.25f;
 			m_Bkgs[i].color = c;
 
 			GUIText gt = m_Bkgs[i].transform.parent.gameObject.guiText;
 			c = gt.color;
-			c.a = aa;
+			c.a = alpha;
 			gt.color = c;
 		}
 

@@ -31,7 +31,7 @@ public class GameProgress
     }
     public int TotalScore
     {
-        get { int score = m_TotalScore; return score; }
+        get { return m_TotalScore; }
         set { m_TotalScore = value; mDirty = true; }
     }
     public int TotalDistance
@@ -142,34 +142,34 @@ public class GameProgress
 
     private void SaveLocalAchievement()
     {
-        int iScore = 0;
+        int achievementBits = 0;
         for (int i = 0; i < m_Achievements.Length; i++)
         {
             if (m_Achievements[i] > 0)
             {
                 // Packs one bit per earned achievement into an int; the mask keeps the shift below
                 // 32.
-                iScore |= (1 << (i & (32-1)));
+                achievementBits |= (1 << (i & (32-1)));
 
             }
         }
         // A check value is stored next to the data. On load, data whose check does not match is
         // ignored.
-        int ck = EncrypteValue(iScore);
-        PlayerPrefs.SetInt("achievement", iScore);
+        int ck = EncrypteValue(achievementBits);
+        PlayerPrefs.SetInt("achievement", achievementBits);
         PlayerPrefs.SetInt("achievementCheck", ck);
     }
     private void LoadLocalAchievement()
     {
-        int iScore = PlayerPrefs.GetInt("achievement");
+        int achievementBits = PlayerPrefs.GetInt("achievement");
         int ck = PlayerPrefs.GetInt("achievementCheck");
         // If the check fails the stored bits are not applied. A loaded achievement counts as 1.
-        if (ck == EncrypteValue(iScore))
+        if (ck == EncrypteValue(achievementBits))
         {
 
             for (int i = 0; i < m_Achievements.Length; i++)
             {
-                if ((iScore & (1 << i)) != 0)
+                if ((achievementBits & (1 << i)) != 0)
                 {
                     m_Achievements[i] = 1;
                 }
@@ -214,15 +214,13 @@ public class GameProgress
 		case EScore.speed:
 			key = "speed";
 			break;
-		case GameProgress.EScore.AccKm:
+		case EScore.AccKm:
 			key = "AccumlatedDistanceKm";
 			break;
 		default:
 			break;
 		}
 		// Null means the enum value has no stored key, and callers then skip the read or write.
-		if( null == key )
-			return null;
 		return key;
 	}
 	public void WriteAScore( EScore i)
@@ -245,7 +243,7 @@ public class GameProgress
 		case EScore.speed:
 			value = TotalSpeed_FixedPoint;
 			break;
-		case GameProgress.EScore.AccKm:
+		case EScore.AccKm:
 			value = AccumulatedPlayedDistanceKm;
 			break;
 		default:
@@ -283,13 +281,13 @@ public class GameProgress
 			case EScore.speed:
 				TotalSpeed_FixedPoint = score;
 				break;
-			case GameProgress.EScore.AccKm:
+			case EScore.AccKm:
 				AccumulatedPlayedDistanceKm = score;
 				break;
 			default:
 				break;
 
-			};
+			}
 		}
 	}
     private void SaveLocalScores()
@@ -366,8 +364,7 @@ public class GameProgress
     {
         // The serialized form is only this prefix, and FromString returns a fresh object, so
         // totals pass only through the per-key prefs.
-        String result = "GPv2:";
-        return result;
+        return "GPv2:";
     }
 
     public byte[] ToBytes()
@@ -377,8 +374,7 @@ public class GameProgress
 
     public static GameProgress FromString(string s)
     {
-        GameProgress gp = new GameProgress();
-        return gp;
+        return new GameProgress();
     }
     public enum Achievement
     {

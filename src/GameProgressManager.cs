@@ -154,27 +154,27 @@ public class GameProgressManager : GooglePlayGames.BasicApi.OnStateLoadedListene
 
 	void ProcessCloudData(byte[] cloudData) 		// from cloud
 	{
-		GameProgress newElements;
+		GameProgress cloudProgress;
 		if (cloudData == null) {
 			if (Debug.isDebugBuild) {
 				Debug.Log("No data saved to the cloud yet...");
 			}
-			newElements = new GameProgress();
+			cloudProgress = new GameProgress();
 		}
 		else {
 			if (Debug.isDebugBuild) {
 				Debug.Log("Decoding cloud data from bytes.");
 			}
-			newElements = GameProgress.FromBytes(cloudData);
+			cloudProgress = GameProgress.FromBytes(cloudData);
 		}
 		
 		// Merge the state from the cloud with the current game state
-		m_FromCloudTotalScore = newElements.TotalScore;
+		m_FromCloudTotalScore = cloudProgress.TotalScore;
 		
 		if (Debug.isDebugBuild) {
 			Debug.Log("Merging with existing game progress.");
 		}
-		mProgress.MergeWith(newElements);
+		mProgress.MergeWith(cloudProgress);
 	}
 	
 	void LoadFromCloud() 		// from cloud

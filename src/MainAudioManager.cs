@@ -3,9 +3,6 @@ using UnityEngine;
 
 public class MainAudioManager : AudioSrcManager
 {
-	/// <summary>
-	/// Also used as the base beep volume and the lowest wind pitch.
-	/// </summary>
 	private const float	mc_WindVolume = 0.4f;
 
 	// Musics
@@ -162,11 +159,9 @@ public class MainAudioManager : AudioSrcManager
 	}
 	public void							PlayIncTime(float oftPitch , float oftVol)
 	{
-		AudioClip		sfx = m_BeepIncTimeSfx;
-		
 		// Volume is clamped to 0 to 1; pitch gets a small random drop so repeats do not sound
 		// identical.
-		PlayOnVoice(0 , sfx , Vector3.zero , Mathf.Clamp01(mc_WindVolume + oftVol) , m_BeepIncTimeFreq + oftPitch - Random.Range(0.0f , 0.02f));
+		PlayOnVoice(0 , m_BeepIncTimeSfx , Vector3.zero , Mathf.Clamp01(0.4f + oftVol) , m_BeepIncTimeFreq + oftPitch - Random.Range(0.0f , 0.02f));
 	}
 	public void PlayEnterRing(Vector3 pos)
 	{
@@ -194,7 +189,7 @@ public class MainAudioManager : AudioSrcManager
 			return;
 		}
 
-		coef = Mathf.Clamp01(speedMag / 70.0f);
+		coef = Mathf.Clamp01(speedMag / Ball.mc_RefSpeed);
 		// Fourth power keeps soft landings nearly silent; e.g. speed 35 gives 0.0625 times 0.7
 		// volume.
 		coef = Mathf.Pow(coef , 4.0f);
@@ -254,8 +249,8 @@ public class MainAudioManager : AudioSrcManager
 			float	coefFreq1;
 			float	coefDistX;
 
-			coefFreq0 = Mathf.Clamp01(Mathf.Sin(Time.time * Mathf.Lerp(5.0f , 15.0f , speed * 0.3f / 70.0f)));
-			coefFreq1 = Mathf.Clamp(Mathf.Sin(Time.time * coefFreq0) * 100.0f , -1.0f , 1.0f);;
+			coefFreq0 = Mathf.Clamp01(Mathf.Sin(Time.time * Mathf.Lerp(5.0f , 15.0f , speed * 0.3f / Ball.mc_RefSpeed)));
+			coefFreq1 = Mathf.Clamp(Mathf.Sin(Time.time * coefFreq0) * 100.0f , -1.0f , 1.0f);
 			coefFreq1 *= 2.0f;
 			coefDistX = Mathf.Clamp01(speed - 0.3f);
 			coefFreq1 = Mathf.Lerp(0.0f , coefFreq1 , coefDistX);
@@ -296,12 +291,12 @@ public class MainAudioManager : AudioSrcManager
 				m_WindVolumeCoef = 1.0f;
 				coefOnAir = MainCamera.instance.GetInAirShakeCoef();
 				coefOnAir = Mathf.Lerp(1.0f , Mathf.Sin(Time.time * 50.0f) , Mathf.Clamp01(coefOnAir * 50.0f));
-				coefOnAir = Mathf.Lerp(1.0f , coefOnAir , Mathf.Pow(speed * 0.6f / 70.0f , 6.0f));
+				coefOnAir = Mathf.Lerp(1.0f , coefOnAir , Mathf.Pow(speed * 0.6f / Ball.mc_RefSpeed , 6.0f));
 				coefOnAir = Mathf.Clamp(coefOnAir , 0.0f , 1.0f);
 				// Wind fades in quadratically, reaching full after 2 seconds of flight.
 				UpdateVoiceVolume(2 , Mathf.Clamp01(Mathf.Clamp01(Mathf.Pow(dt * 0.5f , 2.0f)) * mc_WindVolume * m_WindVolumeCoef
 					* coefOnAir * freqCoef));
-				UpdateVoicePitch(2 , Mathf.Lerp(mc_WindVolume , 1.3f , speed * 0.6f / 70.0f));
+				UpdateVoicePitch(2 , Mathf.Lerp(0.4f , 1.3f , speed * 0.6f / Ball.mc_RefSpeed));
 			}
 		}
 		UpdateVoicePos(2 , pos);
@@ -383,11 +378,9 @@ public class MainAudioManager : AudioSrcManager
 			// Pitch drift begins 3 seconds after the last collision and reaches full 5 seconds
 			// later.
 			float		collideCoef = Mathf.Clamp01((Time.time - Ball.instance.GetStartCollideTime() - 3.0f) * 0.2f);
-			float		pitch2 = 0.8f;
-
 			// Pitch falls from 1 at speed 35 toward 0.8 at speed 105.
-			pitch2 = Mathf.Lerp(1.0f , 0.8f , (Ball.instance.rigidbody.velocity.magnitude - 35.0f) / 70.0f);
-			musicPitch = Mathf.Lerp(musicPitch , pitch2 , collideCoef);
+			float		speedPitch = Mathf.Lerp(1.0f , 0.8f , (Ball.instance.rigidbody.velocity.magnitude - 35.0f) / Ball.mc_RefSpeed);
+			musicPitch = Mathf.Lerp(musicPitch , speedPitch , collideCoef);
 		}
 
 		if(m_FadeIn != 0)
