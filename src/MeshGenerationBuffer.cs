@@ -279,7 +279,7 @@ public class MeshGenerationBuffer {
     public void AllocatNormals(bool bExactSize) {
         if (m_Normals!=null)
             return;
-        m_Normals   = new Vector3[bExactSize?m_FirstVertex:m_vertices.Length];;
+        m_Normals   = new Vector3[bExactSize?m_FirstVertex:m_vertices.Length];
     }
     public void AllocatTangents(bool bExactSize) {
         if (m_Tangents!=null)
@@ -360,7 +360,7 @@ public class MeshGenerationBuffer {
         // Mesh.colors32 / mesh.colors
         {
             if (m_color32s!=null) {
-                if (m_color32s != null && m_color32s.Length != m_FirstVertex) {
+                if (m_color32s.Length != m_FirstVertex) {
                     Color32[] v;
                     v = new Color32[m_FirstVertex];
                     Array.Copy(m_color32s, v, m_FirstVertex);
@@ -462,7 +462,6 @@ public class MeshGenerationBuffer {
     /// unused vertices are handed to the mesh.
     /// </summary>
     public Mesh CopyInMesh(Mesh mesh, bool bResize, bool bExactSize) {
-        long lTicks = GetProfileTicks();
         if (bResize) {
             Resize();
         } else {
@@ -477,16 +476,9 @@ public class MeshGenerationBuffer {
             mesh.Clear();
         }
 
-
-        int nbV = m_FirstVertex;
-        int nbT = m_FirstIndex;
-
         if (bExactSize) {
             CopyInMeshExactSize(mesh);
         } else {
-            nbV = m_vertices.Length;
-            nbT = m_triIndices.Length;
-
             if (m_vertices.Length >=m_MeshNbMaxVertex) {
                 Debug.LogError(m_Name + ": m_vertices.Length " + m_vertices.Length + "> 65000"); // will probably be rejected by Unity.
                 MyDebug.LogCallStack();
@@ -517,7 +509,6 @@ public class MeshGenerationBuffer {
     // Unity do not support Color32 directly in all it's shaders.
     // Copy buffers as is in a Unity Mesh
     public void CopyColorsInColors32() {
-        long lTicks = GetProfileTicks();
         for (int i = m_FirstVertex - 1;  i >= 0;  i--) {
             m_color32s[i] = m_colors[i];
         }
@@ -534,8 +525,7 @@ public class MeshGenerationBuffer {
     // Separated copy to be resuable.
 
     public static Dictionary<int, int> CreateCopyPartialWorkingDictionary(int nbV) {
-        Dictionary<int, int> d = new Dictionary<int, int>(nbV);
-        return d;
+        return new Dictionary<int, int>(nbV);
     }
 
     //=================================
@@ -668,7 +658,7 @@ public class MeshGenerationBuffer {
         // triangles give 2.6 * 1.1 = 2.86, so 65000 / 2.86 gives 22727 triangles per chunk.
         float vFactor = (float)m_FirstVertex / (float)nbTri;
         vFactor *= 1.1f;         // doest not needed 65 * 1024 will be ok with a Buffer with more Vertex than Index (No factor needed).
-        int maxTriPerMesh = (int)((float)m_MeshNbMaxVertex / vFactor);
+        int maxTriPerMesh = (int)(m_MeshNbMaxVertex / vFactor);
 
         int firstTri = 0;
         do {
@@ -718,7 +708,7 @@ public class MeshGenerationBuffer {
 
     public Vector3 ComputeTriangleCenter(int tri) {
         tri *= 3;
-        return (m_vertices[m_triIndices[tri + 0]] + m_vertices[m_triIndices[tri + 1]] + m_vertices[m_triIndices[tri + 2]]) * 0.33333334f;
+        return (m_vertices[m_triIndices[tri + 0]] + m_vertices[m_triIndices[tri + 1]] + m_vertices[m_triIndices[tri + 2]]) * (1.0f / 3.0f);
     }
     public Vector3 ComputeTriangleNormal(int tri) {
         tri *= 3;
@@ -735,7 +725,7 @@ public class MeshGenerationBuffer {
         Vector3 c = m_vertices[0];
         for (int i = 1; i < m_FirstVertex; ++i)
             c += m_vertices[i];
-        return c / (float)m_FirstVertex;
+        return c / m_FirstVertex;
     }
 
     public void CenterVertices() {
@@ -821,8 +811,6 @@ public class MeshGenerationBuffer {
 
 
     public void RecomputeNormals() {
-        long lTicks = GetProfileTicks();
-
         Array.Clear(m_Normals, 0, m_FirstVertex);
 
         for (int i = 0; i < m_FirstIndex; i += 3) {
@@ -881,8 +869,6 @@ public class MeshGenerationBuffer {
     //   http://answers.unity3d.com/questions/7789/calculating-tangents-vector4.html
     public static Vector4[] CalculateMeshTangents(TmpWorkingBuffers twb, Vector4[] tangents,
                               int[] triangles, int triangleCount, Vector3[] vertices, int vertexCount, Vector2[] uv, Vector3[] normals) {
-        long lTicks = GetProfileTicks();
-
         Vector3 tan1i, tan2i;
 
 
@@ -1072,14 +1058,12 @@ public class MeshGenerationBuffer {
     }
 
     public int WeldPoints(float trigger, bool bOnlyVertexPos) {
-        long lTicks = GetProfileTicks();
-
         Vector2[] oldUVs = m_UVs;
         if (bOnlyVertexPos)
             m_UVs = null;
 
         int nbV = m_FirstVertex;
-        int nbTriShared = 0;
+        int nbWeldedPoints = 0;
 
         // A negative trigger skips welding entirely. UVs are still restored below and 0 is
         // returned.
@@ -1120,7 +1104,7 @@ public class MeshGenerationBuffer {
 
             //--------------------
             // Looks at each points and identify points that can replace others.
-            float fast = trigger * trigger;
+            float sqrTrigger = trigger * trigger;
             // Points are visited in sorted order. The first unvisited point of a cluster becomes
             // its representative (it maps to itself) and absorbs every later unvisited point
             // within trigger distance.
@@ -1146,7 +1130,7 @@ public class MeshGenerationBuffer {
                         break;
 
                     Vector3 pJ = m_vertices[origIdxJ];
-                    if ((p - pJ).sqrMagnitude <= fast) {  // check real distance
+                    if ((p - pJ).sqrMagnitude <= sqrTrigger) {  // check real distance
                         // Points at the same position but with different UVs are kept apart so
                         // texture seams survive. bOnlyVertexPos or NextWeldIgnoreUV clears m_UVs
                         // beforehand to weld on position alone.
@@ -1159,7 +1143,7 @@ public class MeshGenerationBuffer {
                         tmpNewIndex[origIdxJ] = origIdx;
                         // This counts replaced points, not triangles. It is the number of vertices
                         // the weld removes, and the value returned.
-                        ++nbTriShared;
+                        ++nbWeldedPoints;
                     }
                 }
             }
@@ -1169,7 +1153,7 @@ public class MeshGenerationBuffer {
 
 
             // Nothing to do ?
-            if (nbTriShared > 0) {
+            if (nbWeldedPoints > 0) {
                 // Must now reorder the array and triangles
 
                 //-----------------
@@ -1202,7 +1186,7 @@ public class MeshGenerationBuffer {
                         }
                         // Once the count of kept points equals the starting count minus the number
                         // of replaced points, every hole is filled and the scan can stop early.
-                        if (nbGoodPoints == m_FirstVertex - nbTriShared)
+                        if (nbGoodPoints == m_FirstVertex - nbWeldedPoints)
                             break;
                     }
                 }
@@ -1220,7 +1204,7 @@ public class MeshGenerationBuffer {
         m_UVs = oldUVs;
         ReleaseNextWeldIgnoreUV();
 
-        return nbTriShared;
+        return nbWeldedPoints;
     }
 
     public void RemoveUnusedPoints() {
@@ -1710,7 +1694,7 @@ public class MeshGenerationBuffer {
         for (int i = 0; i < nbIndex; i += 3) {
             Vector3 tpCenter = (vertices[triIndices[i + 0]] +
                                 vertices[triIndices[i + 1]] +
-                                vertices[triIndices[i + 2]]) * 0.33333334f;
+                                vertices[triIndices[i + 2]]) * (1.0f / 3.0f);
             for (int ii = 2; ii >= 0; --ii) {
                 int vi = triIndices[i + ii];
                 Vector3 vn = normals[vi];
@@ -1731,8 +1715,6 @@ public class MeshGenerationBuffer {
     }
 
     public void CpuQuickAO(float trigger, Color occColor) {
-        long lTicks = GetProfileTicks();
-
         CpuQuickAO(trigger, occColor, m_FirstIndex, m_triIndices, m_vertices, m_Normals, m_colors);
     }
 
@@ -1825,9 +1807,9 @@ public class MeshGenerationBuffer {
         writer.Write(strBytes);
 
         for (int i = 0; i < nbV; i++) {
-            writer.Write((float)(m_vertices[i].x));
-            writer.Write((float)(m_vertices[i].y));
-            writer.Write((float)(m_vertices[i].z));
+            writer.Write(m_vertices[i].x);
+            writer.Write(m_vertices[i].y);
+            writer.Write(m_vertices[i].z);
         }
 
         for (int i = 0; i < nbTri; i++) {
