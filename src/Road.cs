@@ -222,7 +222,7 @@ public class Road : MonoBehaviour
 		m_SunFlareBrightnessInit = m_SunFlare.brightness;
 		
 		// light
-		m_Light = (Light) GameObject.Find("/Root/SunFlare").light; 
+		m_Light = GameObject.Find("/Root/SunFlare").light; 
 		m_LightColorInit = m_Light.color;
 		m_LightDir = m_Light.transform.forward;
 
@@ -248,7 +248,7 @@ public class Road : MonoBehaviour
 		
 		CreateSpline();
 		
-		int NbSec = 200;
+		int NbSec = mc_NbMesh;
 		
 		m_GOs = new List<SectionGameObject>(NbSec);
 		m_Sections = new List<Section>(NbSec);
@@ -419,7 +419,7 @@ public class Road : MonoBehaviour
 						{
 							Vector3 pos = Vector3.right*(xi-mc_SectionNbPointWidth/2.0f)+xOffset;
 						
-							mgb.AddPoint(pos, (yi==0 || yi==7) ?col*mc_RingLowFreqCoef : col);
+							mgb.AddPoint(pos, (yi==0 || yi==mc_OneSectionLen) ?col*mc_RingLowFreqCoef : col);
 							
 
 							Vector2 uv = Vector2.up * yi *2;
@@ -697,7 +697,7 @@ public class Road : MonoBehaviour
 
 			if (1==sp.lineCount)
 			{// end of line
-				sp.lineCount = -Random.Range(mc_BeginTwist,1500);
+				sp.lineCount = -Random.Range(1000,1500);
 
 				sp.dstDownCoef = (Random.value<0.5f)? 0.4f : Random.Range(0.3f,0.4f);
 
@@ -1297,7 +1297,7 @@ public class Road : MonoBehaviour
 		if (!bLine ||   (bLine   &&  m_AbsSplineWriteIndex>mc_BeginLineCount ) )
 		{
 			if (!bLine ||   (bLine  
-			                 && (Random.value<=(0.2f /Ball.instance.GetRigidBodyDragInitRefCoef() + m_AbsSplineWriteIndex*0.7f/8000f) )))
+			                 && (Random.value<=(0.2f /Ball.instance.GetRigidBodyDragInitRefCoef() + m_AbsSplineWriteIndex*0.7f/mc_SplineIndexMaxJumpInLine) )))
 			{
 				int jumpCnt = 1;
 
@@ -1449,9 +1449,6 @@ public class Road : MonoBehaviour
 			m_CameraPlaneMaterial.SetColor(m_ShaderColorID, m_CameraPlaneColorInit);
 			m_SunFlare.brightness = m_SunFlareBrightnessInit;
 
-			
-			m_CameraPlaneMaterial.SetColor(m_ShaderColorID, m_CameraPlaneColorInit);
-			
 			
 			Game.instance.SetSubFlareBrightness(true, 1);
 		}
