@@ -211,7 +211,7 @@ public class Ball : MonoBehaviour
     /// </summary>
     public bool CanCameraFollow()
     {
-        if (m_LastdTimeInAir >= 7.0f)
+        if (m_LastdTimeInAir >= mc_InAirMaxTime)
         {
             return false;
         }
@@ -468,10 +468,9 @@ public class Ball : MonoBehaviour
         m_BlinkAmpli = 0;
         m_LastdTimeInAir = 0;
 
-        // The start push uses the same value as the starting play time, 20, as an impulse scaled
-        // by mass. Multiplying by the mass ratio gives the same starting speed whatever the
-        // rigidbody mass.
-        rigidbody.AddForce(Vector3.forward * mc_StartAccumlateTime * GetRigidBodyMassCoef(), ForceMode.Impulse);
+        // The start push is an impulse of 20 scaled by mass. Multiplying by the mass ratio gives
+        // the same starting speed whatever the rigidbody mass.
+        rigidbody.AddForce(Vector3.forward * 20f * GetRigidBodyMassCoef(), ForceMode.Impulse);
 
         m_V2.SetActive(true);
         UpdateRingCounterText();
@@ -715,7 +714,7 @@ public class Ball : MonoBehaviour
             m_DisplayedAccumulateTime = m_AccumulateTime;
             // Eight ticks per second drive the display catch-up. Storing the current tick prevents
             // an immediate increment after a reset.
-            m_IncDisplayedAccumulateTimeLastIntTime = Mathf.FloorToInt(Time.time * 8.0f);
+            m_IncDisplayedAccumulateTimeLastIntTime = Mathf.FloorToInt(Time.time * mc_IncDisplayedTimeFreq);
         }
 
         float d = Mathf.Max(0, Time.time - m_StartTimeLeft);
@@ -740,7 +739,7 @@ public class Ball : MonoBehaviour
         {
             // Inc Timer anim sfx
             iterateStep = 1.0f;
-            int nowIntTime = Mathf.FloorToInt(Time.time * 8);
+            int nowIntTime = Mathf.FloorToInt(Time.time * mc_IncDisplayedTimeFreq);
             if (nowIntTime != m_IncDisplayedAccumulateTimeLastIntTime)
             {
                 m_IncDisplayedAccumulateTimeLastIntTime = nowIntTime;
@@ -815,7 +814,7 @@ public class Ball : MonoBehaviour
             // Below 5 s the warning sound plays and the time text blinks: it is hidden for the
             // first 30% of every second. Once the time is negative, the text is hidden and the
             // warning is finished.
-            if (m_TimeLeft < 5.0f)
+            if (m_TimeLeft < mc_OutOfTimeStartTime)
             {
 
 
@@ -920,7 +919,7 @@ public class Ball : MonoBehaviour
                         bCollideImpact = true;
 
                         rigidbody.velocity = Vector3.zero;
-                        rigidbody.AddForce(jump.rotation * Vector3.forward * mc_StartAccumlateTime * GetRigidBodyMassCoef(), ForceMode.Impulse);
+                        rigidbody.AddForce(jump.rotation * Vector3.forward * 20f * GetRigidBodyMassCoef(), ForceMode.Impulse);
                         
                         rigidbody.position = jump.position + jump.rotation * Vector3.up * 6;
                         bFasthForward = true;
@@ -1139,7 +1138,7 @@ public class Ball : MonoBehaviour
                 Vector3 v = rigidbody.velocity;
 
                 float refDrag = m_RigidbodyDragInit;
-                float coef = mc_DisappearColorCoef;
+                float coef = 0.1f;
 
                 // On the ground, braking pulls the drag toward 1 at a rate of 0.2 divided by
                 // m_RigidBodyDragInitRefCoef for each unit of brakeAmount. In the air, the pull is
@@ -1147,7 +1146,7 @@ public class Ball : MonoBehaviour
                 if (m_bOnGround)
                 {
                     refDrag = 1;
-                    coef = mc_OnCenterBoost / m_RigidBodyDragInitRefCoef;
+                    coef = 0.2f / m_RigidBodyDragInitRefCoef;
                 }
                 else
                 {
@@ -1221,7 +1220,7 @@ public class Ball : MonoBehaviour
             {
                 m_AccDX = 1;
             }
-            m_AccDX = Mathf.Clamp(m_AccDX, 0, 2);
+            m_AccDX = Mathf.Clamp(m_AccDX, 0, mc_maxAcc);
 
             m_LastDX = dx;
 
@@ -1257,9 +1256,8 @@ public class Ball : MonoBehaviour
             float norMag = Mathf.Lerp(0, 0.05f, Mathf.Pow(v0Mag / mc_RefSpeed, 2));
 
             // Automatic braking starts once the same steering direction has been held for more
-            // than 0.2 s (mc_OnCenterBoost is used as that threshold). It reaches its full weight
-            // at 1.2 s, and the Lerp factor then caps at 0.6.
-            float testCoef = Mathf.Clamp01(m_TimeSameDX - mc_OnCenterBoost);
+            // than 0.2 s. It reaches its full weight at 1.2 s, and the Lerp factor then caps at 0.6.
+            float testCoef = Mathf.Clamp01(m_TimeSameDX - 0.2f);
             if (testCoef > 0)
             {
                 b = false;
@@ -1270,7 +1268,7 @@ public class Ball : MonoBehaviour
         // to 0 below 0.001, so it never lingers as a tiny drag.
         if (b)
         {
-            m_AutoBrakeCoef = Mathf.Lerp(m_AutoBrakeCoef, 0, mc_DisappearColorCoef);
+            m_AutoBrakeCoef = Mathf.Lerp(m_AutoBrakeCoef, 0, 0.1f);
             if (m_AutoBrakeCoef < 0.001f)
             {
                 m_AutoBrakeCoef = 0;
@@ -1315,7 +1313,7 @@ public class Ball : MonoBehaviour
             
             // Tilting the device forward past 0.1 in the gyro direction brakes with a strength
             // three times the tilt; brakeAmount is clamped to 0..1 by the caller.
-            if (m_GyroDir.y < -mc_DisappearColorCoef)
+            if (m_GyroDir.y < -0.1f)
             {
                 brakeAmount = -m_GyroDir.y *3;
             }
@@ -1412,7 +1410,7 @@ public class Ball : MonoBehaviour
     {
         m_Stats.m_RingCount++;
         
-        float dt = 5.0f;
+        float dt = mc_BaseAddTime;
         m_AccumulateTime += Mathf.Max(1, dt);
         m_AddScoreRingStartTime = Time.time;
 
@@ -1464,7 +1462,7 @@ public class Ball : MonoBehaviour
         {
             return;
         }
-        m_ShadowGO.transform.position = transform.position + Vector3.up * -0.5f;
+        m_ShadowGO.transform.position = transform.position + Vector3.up * mc_ShadowY;
         
         UpdateTimeText();
 
@@ -1525,10 +1523,10 @@ public class Ball : MonoBehaviour
 
             // The instruction background fades between 3 and 4 s, reaching half transparency by 4
             // s, and then both panels hide and the brake tip is dropped.
-            if (t > 3)
+            if (t > mc_InstructionTime)
             {
                 
-                t -= 3;
+                t -= mc_InstructionTime;
                 if (t > 1)
                 {
                     m_NeedBrakeTip = false;
@@ -1538,11 +1536,9 @@ public class Ball : MonoBehaviour
                 }
                 else
                 {
-                    GUITexture gui = m_HUDTipBkg;
-
                     Color col = Color.Lerp(m_HUDInstructionBkgInitColor, MyColorAlpha.black(0), t * 0.5f);
                     m_HUDInstructionBkg.color = col;
-                    gui.color = col;
+                    m_HUDTipBkg.color = col;
                 }
                 
             }
@@ -1554,9 +1550,9 @@ public class Ball : MonoBehaviour
         {
             float t = Time.time - m_HUDInstructionPlayLeftStartTime;
 
-            // After the first wide touch, the play icons fade out over 1.5 s (mc_EnterRingBoost is
-            // used as that duration). The same fade also dims the pulsing round icons.
-            if (t >= mc_EnterRingBoost)
+            // After the first wide touch, the play icons fade out over 1.5 s. The same fade also
+            // dims the pulsing round icons.
+            if (t >= 1.5f)
             {
                 m_HUDInstructionPlayLeftStartTime = -1;
                 m_HUDInstructionTouchIconsGO.SetActive(false);
@@ -1565,7 +1561,7 @@ public class Ball : MonoBehaviour
             else
             {
                 Color c = m_HUDInstructionPlayLeftInitColor;
-                amp = 1 - Mathf.Clamp01(t / mc_EnterRingBoost);
+                amp = 1 - Mathf.Clamp01(t / 1.5f);
                 c.a *= amp;
                 m_HUDInstructionPlayLeft.color = c;
                 m_HUDInstructionPlayRight.color = c;
@@ -1584,7 +1580,7 @@ public class Ball : MonoBehaviour
         if (null != m_GOText && m_GOText.gameObject.activeSelf)
         {
             // The "GO" text is shown for only the first 1.5 s after start.
-            bool b = Time.time - m_StartTime < mc_EnterRingBoost;
+            bool b = Time.time - m_StartTime < 1.5f;
             m_GOText.gameObject.SetActive(b);
         }
 
@@ -1706,7 +1702,6 @@ public class Ball : MonoBehaviour
             duration = Time.time - Mathf.Max(m_StartCollideTime, m_StartEnterRingTime);
             m_LastdTimeInAir = duration;
 
-            const float mc_TriggerDisplayRestartTime = 2.8f;
             const float mc_TriggerWarningTime = 3.1499999f;
             float displayRestartCoef = Mathf.Clamp(((duration - mc_TriggerDisplayRestartTime) * 1), 0, 7.0f);
 
@@ -1719,14 +1714,14 @@ public class Ball : MonoBehaviour
 
             // After 7 s without contact or ring, the ball fades to 0.1 over 1.25 s, and then the
             // game ends.
-            if (duration >= (7 + mc_GameOverExtraTime))
+            if (duration >= (mc_InAirMaxTime + mc_GameOverExtraTime))
             {
                 Game.instance.GameOver(false);
                 return;
             }
-            if (duration >= 7)
+            if (duration >= mc_InAirMaxTime)
             {
-                float coef2 = (duration - 7) / mc_GameOverExtraTime;
+                float coef2 = (duration - mc_InAirMaxTime) / mc_GameOverExtraTime;
                 amp = Mathf.Lerp(1, mc_DisappearColorCoef, coef2);
                 amp = Mathf.Clamp01(amp);
 
@@ -1738,7 +1733,7 @@ public class Ball : MonoBehaviour
 
             // The shadow and highlight are full at U ≤ 0.9 and gone at U ≥ 1, so they vanish over
             // the road edge.
-            float uCoef = Mathf.Lerp(1, 0, (m_OnRoadTextureU - 0.9f) / mc_DisappearColorCoef);
+            float uCoef = Mathf.Lerp(1, 0, (m_OnRoadTextureU - 0.9f) / 0.1f);
 
             Vector3 destScale = m_ShadowInitScale;
             float destAdd = 0;
@@ -1789,7 +1784,7 @@ public class Ball : MonoBehaviour
             colShadowHilight *= uCoef;
 
             m_Material.SetColor(m_SpecularPropertyID, Color.Lerp(m_DaySpecularColor, m_NightSpecularColor, Mathf.Pow(nightCoef,3)));
-            m_ShadowScale = Vector3.Lerp(m_ShadowScale, destScale, mc_DisappearColorCoef * MainBase.rTime);
+            m_ShadowScale = Vector3.Lerp(m_ShadowScale, destScale, 0.1f * MainBase.rTime);
             m_ShadowGO.transform.localScale = m_ShadowScale;
             SetShadowMaterialColor(colShadow);
             m_HightlightGO.renderer.material.color = colShadowHilight;
@@ -1811,7 +1806,7 @@ public class Ball : MonoBehaviour
                 // alpha falls from 1 to 0.5, and a2 carries that value so the colour shifts toward
                 // the game-over colour.
                 ampplitude = 1 - Mathf.Abs(Mathf.Cos(Time.time * 10f)) * 0.6f;
-                MainAudioManager.instance.PlayWarning(true, transform.position, Mathf.Lerp(0, 1 - 0.6f* Mathf.Clamp01(((duration-7)* 1)), (duration - mc_TriggerWarningTime) * 2.2f));
+                MainAudioManager.instance.PlayWarning(true, transform.position, Mathf.Lerp(0, 1 - 0.6f* Mathf.Clamp01(((duration-mc_InAirMaxTime)* 1)), (duration - mc_TriggerWarningTime) * 2.2f));
             }
             else
             {
