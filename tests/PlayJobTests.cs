@@ -46,7 +46,7 @@ public class PlayJobTests
 	}
 
 	[Fact]
-	public void J3_RollsSteersLeftAndRightBrakesAndTheCameraFollows()
+	public void RollsSteersLeftAndRightBrakesAndTheCameraFollows()
 	{
 		ExampleRun run = new ExampleRun(mc_StartRun + "5 screen\n6 screen\n6.01 down 0 100 360\n6.3 up 0\n6.6 screen\n"
 			+ "6.61 down 1 1050 360\n7.2 up 1\n7.5 screen\n7.51 down 0 100 360\n7.51 down 1 1050 360\n8.3 screen\n8.31 up 0\n8.31 up 1\n"
@@ -130,7 +130,7 @@ public class PlayJobTests
 	}
 
 	[Fact]
-	public void J4_TheRoadGoesOnWithRingsAndNightComes()
+	public void TheRoadGoesOnWithRingsAndNightComes()
 	{
 		// The example takes the lines in time order.
 		IEnumerable<string> lines = (mc_StartRun + Taps(mc_LongRun) + "20 screen\n40 screen\n53 screen\n53.1 end\n").Split('\n', StringSplitOptions.RemoveEmptyEntries)
@@ -149,7 +149,7 @@ public class PlayJobTests
 	}
 
 	[Fact]
-	public void J5_ARingGivesOnePointAndFiveSeconds()
+	public void ARingGivesOnePointAndFiveSeconds()
 	{
 		// A short left turn takes the first ring, low on the straight part.
 		ExampleRun run = new ExampleRun(mc_StartRun + "7.51 down 0 200 360\n7.8 up 0\n8 screen\n8.2 screen\n9 screen\n9.1 end\n");
@@ -163,7 +163,7 @@ public class PlayJobTests
 	}
 
 	[Fact]
-	public void J6_RampsPillarsCentreLineAndEdge()
+	public void RampsPillarsCentreLineAndEdge()
 	{
 		// No touch: the ball stays on the centre line and hits the first ramps.
 		ExampleRun centre = new ExampleRun(mc_StartRun + "7 screen\n24 screen\n24.1 end\n");
