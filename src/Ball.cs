@@ -1034,8 +1034,8 @@ public class Ball : MonoBehaviour
                         {
                             // The boost is 1.3 times stronger at low speed and falls to 1.0 at
                             // speed 49; Lerp clamps it beyond that.
-                            float tmp = Mathf.Lerp(1.3f, 1.0f, vel / 49.0f);
-                            float coef = mc_OnCenterBoost * GetRigidBodyMassCoef() * tmp * m_RigidBodyDragInitRefCoef;
+                            float speedBoost = Mathf.Lerp(1.3f, 1.0f, vel / 49.0f);
+                            float coef = mc_OnCenterBoost * GetRigidBodyMassCoef() * speedBoost * m_RigidBodyDragInitRefCoef;
                             m_StartOnCenterTime = Time.time;
 
                             float refSpeed = vel;
@@ -1641,11 +1641,11 @@ public class Ball : MonoBehaviour
                 MainCamera.instance.SetInAirShakeCoef(Mathf.Lerp(0, 0.01f, 0.7f * playerSpeed * Mathf.Clamp01(duration - 2) / mc_RefSpeed));
             }
 
-            float aa = m_MotorPitchCoefInAir.Evaluate(duration);
+            float pitchCoef = m_MotorPitchCoefInAir.Evaluate(duration);
             // Shortly after leaving the ground at low speed, the motor pitch rise is halved.
-            if (duration < 1 && playerSpeed < 40 && aa > 1)
+            if (duration < 1 && playerSpeed < 40 && pitchCoef > 1)
             {
-                aa -= (aa - 1) * 0.5f;
+                pitchCoef -= (pitchCoef - 1) * 0.5f;
             }
 
             // The motor volume fades with time since contact and is gone at about 3.3 s. It
@@ -1659,9 +1659,9 @@ public class Ball : MonoBehaviour
            
             volumeCoef = Mathf.Max(0, volumeCoef);
 
-            aa = Mathf.Max(0.1f, aa);
+            pitchCoef = Mathf.Max(0.1f, pitchCoef);
 
-            MainAudioManager.instance.UpdatePlayMotor(coefOnCenter, ballPos, playerSpeed, aa, volumeCoef);
+            MainAudioManager.instance.UpdatePlayMotor(coefOnCenter, ballPos, playerSpeed, pitchCoef, volumeCoef);
 
             int i = -1;
             Road road = Road.instance;

@@ -361,12 +361,12 @@ public class MainCamera : MonoBehaviour
             float maxTwist = ball.IsOnGround() ? 3f : 6f;
             bool bStoped = false;
             float dx = Ball.instance.GetLastDX();
-            bool bMoveToRight = Mathf.Abs( dx ) > 0.01f;
+            bool bMovingSideways = Mathf.Abs( dx ) > 0.01f;
             
-            if ( !bMoveToRight || bStoped )
+            if ( !bMovingSideways || bStoped )
             {
                 m_Twist = Mathf.Lerp( m_Twist, 0f, 0.03f * MainBase.rTime );
-                if ( !bMoveToRight ) m_TwistStartTime = 0f;
+                if ( !bMovingSideways ) m_TwistStartTime = 0f;
             }
             else
             {

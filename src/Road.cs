@@ -599,12 +599,12 @@ public class Road : MonoBehaviour
 			{
 				for(int i=0;i<6;i+=3)
 				{
-					Vector3 y = (lowVertices[i+0]+lowVertices[i+2])*0.5f;
+					Vector3 mid = (lowVertices[i+0]+lowVertices[i+2])*0.5f;
 					
 					for (int j=0;j<3;j++)
 					{
 						int index = i+j;
-						Vector3 d = y-lowVertices[index];
+						Vector3 d = mid-lowVertices[index];
 						lowMgb.m_Tangents[index] = d.normalized;
 						lowMgb.m_Tangents[index].w = d.magnitude;
 					}
