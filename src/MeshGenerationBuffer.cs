@@ -122,17 +122,6 @@ public class MeshGenerationBuffer {
     }
 
     //============================================================================
-    // Profile helper.
-
-    private static long GetProfileTicks() {
-        return 0;
-    }
-
-    private static float GetProfileDelayMsSinceTicks(long t) {
-        return 0;
-    }
-
-    //============================================================================
     // Tmp resources
     public void CreateTmpWorkingBuffer() {
         m_TmpWorkingBuffers = new TmpWorkingBuffers(this);
